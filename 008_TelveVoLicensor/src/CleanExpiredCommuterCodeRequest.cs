@@ -1,0 +1,18 @@
+using System.Net.Sockets;
+
+namespace TelveVo.Licensor
+{
+	/// <summary>
+	/// Holds the commuter code whose expired entry should be cleaned up.
+	/// </summary>
+	internal class CleanExpiredCommuterCodeRequest : Request
+	{
+		private LicenseInfo licenseInfo;
+
+		public CleanExpiredCommuterCodeRequest(LicenseInfo licenseInfo)
+			: base()
+		{
+			this.licenseInfo = licenseInfo;
+		}
+	}
+}

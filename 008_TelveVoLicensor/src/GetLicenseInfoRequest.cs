@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using TelveVo.Licensor.Utility;
+using System.Security.Cryptography;
+
+namespace TelveVo.Licensor
+{
+	internal partial class GetLicenseInfoRequest : Request
+	{
+		private string featureName;
+		private string featureVersion;
+		private string productKey;
+		private LicenseLocations locations;
+		private List<ILicenseInfo> infoObjects;
+
+		public GetLicenseInfoRequest(LicenseLocations locations, string featureName, string featureVersion)
+			: base()
+		{
+			this.locations = locations;
+			this.featureName = featureName;
+			this.featureVersion = featureVersion;
+			this.productKey = null;
+			infoObjects = new List<ILicenseInfo>();
+		}
+
+		public GetLicenseInfoRequest(LicenseLocations locations, string productKey)
+			: base()
+		{
+			this.locations = locations;
+			this.featureName = null;
+			this.featureVersion = null;
+			// The key is filtered on construction, so queries use the filtered form.
+			this.productKey = K30.FilterKey(productKey);
+			infoObjects = new List<ILicenseInfo>();
+		}
+
+		public GetLicenseInfoRequest(LicenseLocations locations)
+			: base()
+		{
+			this.locations = locations;
+			this.featureName = null;
+			this.featureVersion = null;
+			this.productKey = null;
+			infoObjects = new List<ILicenseInfo>();
+		}
+
+		public ILicenseInfo[] GetLicenses()
+		{
+			return infoObjects.ToArray();
+		}
+
+		/// <summary>
+		/// The local store is queried first, then the server, and results from both build up in
+		/// infoObjects. A server failure is recorded as the network status instead of being thrown,
+		/// so local results are still returned.
+		/// </summary>
+		protected override void DoRequest()
+		{
+			if (((locations & LicenseLocations.LocalStore) != 0) && (RequestHandler.TryUseInternalLicenseStore()))
+			{
+				queryLicenses();
+			}
+
+			if (((locations & LicenseLocations.LicenseServer) != 0) && (RequestHandler.TryUseNetworkLicenseStore()))
+			{
+				bool success = true;
+
+				try
+				{
+					queryLicenses();
+				}
+				catch (LicenseServerException)
+				{
+					success = false;
+				}
+
+				RequestHandler.SetLastNetworkAccessStatus(success);
+			}
+		}
+	}
+}
