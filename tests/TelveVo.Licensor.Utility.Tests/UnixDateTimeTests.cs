@@ -1,0 +1,11 @@
+using System;
+using Xunit;
+
+namespace TelveVo.Licensor.Utility.Tests
+{
+    public class UnixDateTimeTests
+    {
+        [Fact]
+        public void Placeholder() { }
+    }
+}
