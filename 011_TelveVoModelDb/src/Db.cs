@@ -479,7 +479,7 @@ namespace TelveVo.ModelDb
                     {
                         if (!anyway_pathexists)
                         {
-                            id = AddPath("2007", helpers.PathToUrl(mapanyway), false, -1, defaultPathSearchFilter, 0, DefaultPath.NoDefaultPath, false);
+                            id = AddPath("2007", helpers.PathToUrl(mapanyway), false, -1, defaultPathSearchFilter, 0, DefaultPath.NonDefault, false);
                             if (id > 0)
                             {
                                 // Write a message to a file in the anyway dir for convenience. This way it will not be mapped again.
@@ -494,9 +494,9 @@ namespace TelveVo.ModelDb
                            }
                         }
                         // Technical defaultpath == 9998 eq mapped once but user changed
-                        else if (anyway_row["defaultPathId"] != DBNull.Value && (int)anyway_row["defaultPathId"] == (int)DefaultPath.MappedOnceButUserChanged)
+                        else if (anyway_row["defaultPathId"] != DBNull.Value && (int)anyway_row["defaultPathId"] == (int)DefaultPath.Default2007)
                         {
-                            UpdatePath((int)anyway_row["id"], (string)anyway_row["name"], (string)anyway_row["url"], false, -1, defaultPathSearchFilter, 0, DefaultPath.NoDefaultPath, false);
+                            UpdatePath((int)anyway_row["id"], (string)anyway_row["name"], (string)anyway_row["url"], false, -1, defaultPathSearchFilter, 0, DefaultPath.NonDefault, false);
                             try
                             {
                                 File.AppendAllText(mapped2009file, "This file tells 3D 2009 that this path is mapped once and should not be remapped.");
@@ -532,7 +532,7 @@ namespace TelveVo.ModelDb
         private DefaultPath AddDefaultPath(DefaultPath id, string name, bool shared)
         {
             int addedNumRows;
-            DefaultPath output = DefaultPath.NoDefaultPath;
+            DefaultPath output = DefaultPath.NonDefault;
             try
             {
                 string sql = "SELECT id FROM DefaultPath WHERE id = @id";
@@ -550,7 +550,7 @@ namespace TelveVo.ModelDb
                     cmd.AddParameterWithValue("@shared", shared);
                     addedNumRows = cmd.ExecuteNonQueryRetNumOfRowsAffacted();
                     if (addedNumRows == 0)
-                        output = DefaultPath.NoDefaultPath;
+                        output = DefaultPath.NonDefault;
                     else
                         output = id;
                 }
@@ -895,14 +895,14 @@ namespace TelveVo.ModelDb
                 int synchronizationInterval = (remote ? 1440 : 0);
                 if (!currentPaths.ContainsKey(name))
                 {
-                    AddPath(name, url, remote, synchronizationInterval, defaultPathSearchFilter, 0, DefaultPath.NoDefaultPath, true);
+                    AddPath(name, url, remote, synchronizationInterval, defaultPathSearchFilter, 0, DefaultPath.NonDefault, true);
                     pathConfigurationChanged = true;
                 }
                 else if (!currentPaths[name].Equals(url)) // registry has been updated after these paths were created
                 {
                     // Unconditionally remove the path and add it to avoid removing path models from another distribution.
                     RemovePath(pidList[name], false);
-                    AddPath(name, url, remote, synchronizationInterval, defaultPathSearchFilter, 0, DefaultPath.NoDefaultPath, true);
+                    AddPath(name, url, remote, synchronizationInterval, defaultPathSearchFilter, 0, DefaultPath.NonDefault, true);
                     pathConfigurationChanged = true;
                 }
             }
@@ -1320,7 +1320,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
         private bool MarkPathForUrlUpdate(int pathId, string newUrl, DefaultPath defaultPathId)
         {
             string sql = "UPDATE PathConfiguration SET markedForDeletion = 1, updateUrl = @newUrl WHERE id = @id and defaultPathId IS NULL";
-            if (defaultPathId != DefaultPath.NoDefaultPath)
+            if (defaultPathId != DefaultPath.NonDefault)
             {
                 sql = "UPDATE PathConfiguration SET markedForDeletion = 1, updateUrl = @newUrl WHERE id = @id and defaultPathId = @defaultPathId";
             }
@@ -1328,7 +1328,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             DbCommandWrapper cmd = GetCommand(sql);
             cmd.AddParameterWithValue("@id", pathId);
             cmd.AddParameterWithValue("@newUrl", newUrl);
-            if (defaultPathId != DefaultPath.NoDefaultPath)
+            if (defaultPathId != DefaultPath.NonDefault)
             {
                 cmd.AddParameterWithValue("@defaultPathId", defaultPathId);
             }
@@ -1404,7 +1404,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
                         {
                             cmd.AddParameterWithValue("@userid", DBNull.Value);
                         }
-                        if (defaultPathId != DefaultPath.NoDefaultPath)
+                        if (defaultPathId != DefaultPath.NonDefault)
                         {
                             cmd.AddParameterWithValue("@defaultPathId", (int)defaultPathId);
                         }
@@ -1484,7 +1484,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
                     {
                         cmd.AddParameterWithValue("@userid", DBNull.Value);
                     }
-                    if (defaultPathId != DefaultPath.NoDefaultPath)
+                    if (defaultPathId != DefaultPath.NonDefault)
                     {
                         cmd.AddParameterWithValue("@defaultPathId", (int)defaultPathId);
                     }
@@ -2308,19 +2308,19 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             string waybackSqldate = helpers.GetSqlDateString(DateTime.Today.AddDays(-7));
             switch (defaultListId)
             {
-                case DefaultModelList.Added:
+                case DefaultModelList.RecentlyAdded:
                     sql = "SELECT m.id, m.url FROM Model m INNER JOIN PathConfiguration pc ON m.pathid = pc.id AND (pc.userid = {1} OR pc.userid IS NULL) WHERE m.created > '{0}' \r\n";
                     sql = string.Format(sql, waybackSqldate, GetUserId().ToString());
                     break;
-                case DefaultModelList.Modified:
+                case DefaultModelList.RecentlyChanged:
                     sql = "SELECT m.id, m.url FROM Model m INNER JOIN PathConfiguration pc ON m.pathid = pc.id AND (pc.userid = {1} OR pc.userid IS NULL) WHERE m.modified > '{0}' \r\n";
                     sql = string.Format(sql, waybackSqldate, GetUserId().ToString());
                     break;
-                case DefaultModelList.Accessed:
+                case DefaultModelList.RecentlyAccessed:
                     sql = "SELECT m.id, m.url FROM Model m INNER JOIN PathConfiguration pc ON m.pathid = pc.id AND (pc.userid = {1} OR pc.userid IS NULL) WHERE m.accessed > '{0}' \r\n";
                     sql = string.Format(sql, waybackSqldate, GetUserId().ToString());
                     break;
-                case DefaultModelList.ProblemModels:
+                case DefaultModelList.ConflictingModels:
                     sql = @"
                 SELECT m.id, m.url FROM Model m 
                 INNER JOIN PathConfiguration pc ON m.pathid = pc.id AND (pc.userid = {4} OR pc.userid IS NULL)
@@ -2669,7 +2669,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             bool success;
             string sql = "SELECT id, name FROM ModelList WHERE defaultListId = @defaultListId";
             DbCommandWrapper cmd = GetCommand(sql);
-            cmd.AddParameterWithValue("@defaultListId", (int)DefaultModelList.Current);
+            cmd.AddParameterWithValue("@defaultListId", (int)DefaultModelList.CurrentlyOpen);
             DataTable dt = cmd.ExecuteDataTable();
             if (dt != null)
             {
@@ -2741,7 +2741,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             {
                 string sql = "SELECT id FROM ModelList WHERE defaultListId=@defaultListId and name=@name and ownerId=@ownerId";
                 DbCommandWrapper cmd = GetCommand(sql);
-                cmd.AddParameterWithValue("@defaultListId", (int)DefaultModelList.Current);
+                cmd.AddParameterWithValue("@defaultListId", (int)DefaultModelList.CurrentlyOpen);
                 cmd.AddParameterWithValue("@name", currentlyOpenListName);
                 cmd.AddParameterWithValue("@ownerId", userId);
 
@@ -2756,7 +2756,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
                     cmd.AddParameterWithValue("@name", currentlyOpenListName);
                     cmd.AddParameterWithValue("@autogenerated", 1);
                     cmd.AddParameterWithValue("@ownerid", userId);
-                    cmd.AddParameterWithValue("@defaultListId", (int)DefaultModelList.Current);
+                    cmd.AddParameterWithValue("@defaultListId", (int)DefaultModelList.CurrentlyOpen);
 
                     currentlyOpenListId = cmd.ExecuteIdentity();
                 }
@@ -3727,7 +3727,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             int id;
             lock (this.pathConfigurationInterfaceLock)
             {
-                id = AddPath(name, helpers.PathToUrl(path), false, 0, searchFilter, userid, DefaultPath.NoDefaultPath, false);
+                id = AddPath(name, helpers.PathToUrl(path), false, 0, searchFilter, userid, DefaultPath.NonDefault, false);
             }
             return id;
         }
@@ -3749,7 +3749,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             int id;
             lock (this.pathConfigurationInterfaceLock)
             {
-                id = AddPath(name, url, true, synchronizationInterval, "*.*", 0, DefaultPath.NoDefaultPath, false);
+                id = AddPath(name, url, true, synchronizationInterval, "*.*", 0, DefaultPath.NonDefault, false);
             }
             return id;
         }
@@ -3760,7 +3760,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             bool success;
             lock (this.pathConfigurationInterfaceLock)
             {
-                success = UpdatePath(id, name, url, true, synchronizationInterval, "*.*", 0, DefaultPath.NoDefaultPath, false);
+                success = UpdatePath(id, name, url, true, synchronizationInterval, "*.*", 0, DefaultPath.NonDefault, false);
             }
             return success;
         }

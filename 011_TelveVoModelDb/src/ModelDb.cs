@@ -348,7 +348,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             }
             else
             {
-                touched = FileProcessing.Nothing;
+                touched = FileProcessing.NoProcessing;
             }
 
             return touched;
@@ -683,7 +683,7 @@ ORDER BY m.revision DESC
 
             DbCommandWrapper cmd = db.GetCommand(sql);
             cmd.AddParameterWithValue("@modelId", modelId);
-            cmd.AddParameterWithValue("@categoryIdComponents", (int)CategoryId.Components);
+            cmd.AddParameterWithValue("@categoryIdComponents", (int)CategoryId.Component);
             if (userid > 0)
                 cmd.AddParameterWithValue("@userid", userid);
             return cmd.ExecuteDataTable();
@@ -822,16 +822,16 @@ ORDER BY m.revision DESC
                 sql.Append(" and m.pathId=" + pathId.ToString() + " \r\n");
 
             if (!(includeComponents))
-                sql.Append(" and m.categoryId!=" + (int)CategoryId.Components + " \r\n");
+                sql.Append(" and m.categoryId!=" + (int)CategoryId.Component + " \r\n");
 
             if (!(includeLayouts))
-                sql.Append(" and m.categoryId!=" + (int)CategoryId.Layouts + " \r\n");
+                sql.Append(" and m.categoryId!=" + (int)CategoryId.Layout + " \r\n");
 
             if (!(includeOtherFiles))
-                sql.Append(" and m.categoryId!=" + (int)CategoryId.OtherFiles + " \r\n");
+                sql.Append(" and m.categoryId!=" + (int)CategoryId.Other + " \r\n");
 
             if (!(includeComponentPackages))
-                sql.Append(" and m.categoryId!=" + (int)CategoryId.ComponentPackages + " \r\n");
+                sql.Append(" and m.categoryId!=" + (int)CategoryId.ComponentPackage + " \r\n");
 
             // Excluding local keeps only remote paths. Excluding remote, or having no internet
             // connection, drops remote paths. If both are excluded, nothing is returned.

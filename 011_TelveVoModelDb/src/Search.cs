@@ -167,7 +167,7 @@ namespace TelveVo.ModelDb
 				// No tree, empty set
 				return new Dictionary<int, int>();
 			}
-			else if (tokenTree.Operation == SearchTreeNode.NodeOperation.None)
+			else if (tokenTree.Operation == SearchTreeNode.NodeOperation.Leaf)
 			{
 				// Found a single token node, fetch from database
 				Dictionary<int, int> retList = new Dictionary<int, int>();

@@ -21,7 +21,10 @@ namespace TelveVo.ModelDb.TypeLib
 		Component,
 		Layout,
 		Other,
-		ComponentPackage
+		ComponentPackage,
+		// No category filter: one past the last category, and below the first.
+		FirstInvalidCategoryId,
+		Undefined = -1
 
 	}
 
@@ -77,7 +80,9 @@ namespace TelveVo.ModelDb.TypeLib
 		RecentlyChanged = 2,
 		RecentlyAccessed = 3,
 		CurrentlyOpen = 4,
-		ConflictingModels = 5
+		ConflictingModels = 5,
+		EcatPackage = 6,
+		GenericTypeList = 7
 	}
 
 	#endregion DefaultModelList
@@ -172,6 +177,7 @@ namespace TelveVo.ModelDb.TypeLib
 		DbDataReader GetModelListModels(int listId,DefaultModelList defaultListId, string sourcePath);
 		DbDataReader GetModelLists(int userId);
 		DataTable GetModelRevisions(int modelId);
+		string GetAbsoluteUrl(string pathName, string relativePath);
 		
 		/// <summary>
 		/// The DataTable and reader variants take identical arguments so a filter change must be

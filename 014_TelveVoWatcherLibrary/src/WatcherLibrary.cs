@@ -251,11 +251,11 @@ namespace TelveVo.WatcherLibrary {
                 }
               }
               if (!synchronizerThreadAbortRequest) {
-                IndicateWorkInProgress(WatcherWorkingState.Upload, true);
+                IndicateWorkInProgress(WatcherWorkingState.SynchronizingRemoteDb, true);
                 // The abort flag is passed by reference so a long synchronization can see
                 // SoftStop's request while it runs.
                 db.SynchronizeRemoteDbs(ref synchronizerThreadAbortRequest);
-                IndicateWorkInProgress(WatcherWorkingState.Upload, false);
+                IndicateWorkInProgress(WatcherWorkingState.SynchronizingRemoteDb, false);
               }
             }
           } catch (ThreadAbortException e) {
@@ -277,7 +277,7 @@ namespace TelveVo.WatcherLibrary {
               break;
             }
           } finally {
-            IndicateWorkInProgress(WatcherWorkingState.Upload, false);
+            IndicateWorkInProgress(WatcherWorkingState.SynchronizingRemoteDb, false);
           }
         }
       }
@@ -697,7 +697,7 @@ namespace TelveVo.WatcherLibrary {
                   helpers.LogError("Info: Started watching " + w.Path, true);
                 }
               }
-              IndicateWorkInProgress(WatcherWorkingState.Download, true);
+              IndicateWorkInProgress(WatcherWorkingState.ProcessingFiles, true);
               ScanFileSystem(false, true, ref workerThreadAbortRequest);
               List<FileTouch> toProcess = new List<FileTouch>();
               List<FileTouch> touchesHandled = new List<FileTouch>();
@@ -712,7 +712,7 @@ namespace TelveVo.WatcherLibrary {
                     // pending.
                     flagUpdate = true;
                     waitingForEvents = true;
-                    IndicateWorkInProgress(WatcherWorkingState.Download, false);
+                    IndicateWorkInProgress(WatcherWorkingState.ProcessingFiles, false);
                     // The wait ends on PulseAll from the watcher handlers, NotifyFilesChanged,
                     // ScanFileSystem or SoftStop. The Download flag is cleared before waiting so
                     // clients see an idle state.
@@ -732,7 +732,7 @@ namespace TelveVo.WatcherLibrary {
                   try {
                     helpers.LogError("Info: Monitor.TryEnter(filesTouched).", true);
                     if (filesTouched.Count != 0) {
-                      IndicateWorkInProgress(WatcherWorkingState.Download, true);
+                      IndicateWorkInProgress(WatcherWorkingState.ProcessingFiles, true);
                     }
                     int now = Environment.TickCount;
                     toProcess.Clear();
@@ -771,7 +771,7 @@ namespace TelveVo.WatcherLibrary {
                         bool handled;
                         try {
                           FileProcessing result = db.FileTouched(ft.RootId, ft.Path);
-                          handled = (result != FileProcessing.None);
+                          handled = (result != FileProcessing.Failed);
                         } catch (PathMarkedForDeletionException e) {
                           helpers.LogError(String.Format("WatcherLibrary.ProcessFiles: {0}, {1}", ft.RootId.ToString(), ft.Path), e, true);
                           // When a path is marked for deletion, its watcher is disabled and the

@@ -1553,11 +1553,11 @@ namespace TelveVo.EcatUi
                     Drawing.ImageAnimator.Animate(imgProcessingOn, new EventHandler(this.Animate));
                     if (this.IsHandleCreated)
                     {
-                        if (state == WatcherWorkingState.Synchronizing)
+                        if (state == (WatcherWorkingState.ProcessingFiles | WatcherWorkingState.SynchronizingRemoteDb))
                         {
                             toolTip.SetToolTip(pnProcessing, EcatUc.ToolTipFileDbSyncingLocalAndRemote + ' ' + EcatUc.ToolTipFileDbIncompleteWarning);
                         }
-                        else if (state == WatcherWorkingState.SynchronizingLocal)
+                        else if (state == WatcherWorkingState.ProcessingFiles)
                         {
                             toolTip.SetToolTip(pnProcessing, EcatUc.ToolTipFileDbSyncingLocal + ' ' + EcatUc.ToolTipFileDbIncompleteWarning);
                         }
@@ -1671,7 +1671,7 @@ namespace TelveVo.EcatUi
             if (ecatTree.CurrentNode != null && ecatTree.CurrentRootNodeId == TelveVo.EcatUi.EcatTree.EcatTree.NodeId.ModelLists)
             {
                 ModelListSubNode mnode = ecatTree.CurrentNode as ModelListSubNode;
-                if (mnode != null && mnode.DefaultListId == DefaultModelList.Currently_open_components)
+                if (mnode != null && mnode.DefaultListId == DefaultModelList.CurrentlyOpen)
                 {
                     this.NeedSearch = true;
                 }
@@ -1718,7 +1718,7 @@ namespace TelveVo.EcatUi
             if (ecatTree.CurrentNode != null && ecatTree.CurrentRootNodeId == TelveVo.EcatUi.EcatTree.EcatTree.NodeId.ModelLists)
             {
                 ModelListSubNode mnode = ecatTree.CurrentNode as ModelListSubNode;
-                if (mnode != null && mnode.DefaultListId == DefaultModelList.Currently_open_components)
+                if (mnode != null && mnode.DefaultListId == DefaultModelList.CurrentlyOpen)
                 {
                     this.NeedSearch = true;
                 }
@@ -1735,7 +1735,7 @@ namespace TelveVo.EcatUi
             if (ecatTree.CurrentNode != null && ecatTree.CurrentRootNodeId == TelveVo.EcatUi.EcatTree.EcatTree.NodeId.ModelLists)
             {
                 ModelListSubNode mnode = ecatTree.CurrentNode as ModelListSubNode;
-                if (mnode != null && mnode.DefaultListId == DefaultModelList.Currently_open_components)
+                if (mnode != null && mnode.DefaultListId == DefaultModelList.CurrentlyOpen)
                 {
                     this.NeedSearch = true;
                 }

@@ -288,8 +288,8 @@ namespace TelveVo.EcatUi
 
             // First see if it is the type of file for which
             // we can show a thumbnail image
-            if ( item.CategoryId != CategoryId.Layouts 
-                && item.CategoryId != CategoryId.Components )
+            if ( item.CategoryId != CategoryId.Layout 
+                && item.CategoryId != CategoryId.Component )
             {
                 // It is not a thumbnail type file, so get an icon from fileSystemImageList
                 int iconIndex = fileSystemImageList.GetTheFileIconIndex ( ecatUc.helpers.UrlToPath( item.Url ) );

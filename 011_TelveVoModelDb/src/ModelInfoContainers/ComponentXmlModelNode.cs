@@ -84,7 +84,7 @@ namespace TelveVo.ModelDb.ModelInfoContainers
                else
                {
                   // All other categories are handled as General
-                  this.categoryId = CategoryId.General;
+                  this.categoryId = CategoryId.Other;
                }
             }
             else if (child.Name.Equals("file"))

@@ -34,7 +34,7 @@ namespace TelveVo.ModelDb.ModelInfoContainers
         /// </summary>
         public override TelveVo.ModelDb.TypeLib.CategoryId CategoryId
         {
-            get { return CategoryId.GenericFile; }
+            get { return CategoryId.Other; }
         }// CategoryId
 
 

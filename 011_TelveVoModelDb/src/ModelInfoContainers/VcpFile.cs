@@ -14,7 +14,7 @@ namespace TelveVo.ModelDb.ModelInfoContainers
 
 		public override CategoryId CategoryId
 		{
-			get { return CategoryId.MCT_VcPacks; }
+			get { return CategoryId.ComponentPackage; }
 		}
 
 		protected override Dictionary<string, string> GetAttributes()

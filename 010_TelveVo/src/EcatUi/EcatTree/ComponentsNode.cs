@@ -30,7 +30,7 @@ namespace TelveVo.EcatUi.EcatTree
                 int level1AttributeId = this.ecatTree.ComponentLevel1AttributeId;
                 int level2AttributeId = this.ecatTree.ComponentLevel2AttributeId;
                 DbDataReader dr = null;
-                dr = db.GetAttributeValuesWithContent(level1AttributeId, CategoryId.COMPONENT, this.ecatUc.UserId);
+                dr = db.GetAttributeValuesWithContent(level1AttributeId, CategoryId.Component, this.ecatUc.UserId);
                 // Max payload values are sorted as numbers; the comparison ignores case.
                 bool level1IsMaxPayload = (this.ecatTree.ComponentLevel1AttributeText != null &&
                     this.ecatTree.ComponentLevel1AttributeText.ToLower(CultureInfo.InvariantCulture).Equals(AttributeNames.Max_Payload.ToLower(CultureInfo.InvariantCulture)));
@@ -60,7 +60,7 @@ namespace TelveVo.EcatUi.EcatTree
                             // Each first-level value queries only the second-level values that
                             // occur together with it.
                             DbDataReader dr2 = db.GetAttributeValuesWithContent(level1AttributeId, level2AttributeId, 
-                                text, CategoryId.COMPONENT, ecatUc.UserId);
+                                text, CategoryId.Component, ecatUc.UserId);
                             while (dr2.Read())
                             {
                                 string text2 = this.ecatUc.helpers.DefaultString(dr2["name"], "");
