@@ -206,7 +206,7 @@ class WatcherRemoter : WatcherRemotingInterface, IDisposable
         try
         {
             helpers.LogError("Info: WatcherRemoter.CreateServerChannel IpcServerChannel...", true);
-            ipServerChannel = new IpcServerChannel(channelProperties, provider, null);
+            ipServerChannel = new IpcServerChannel((string)channelProperties["name"], (string)channelProperties["portName"], provider);
             helpers.LogError("Info: WatcherRemoter.CreateServerChannel ok", true);
             ChannelServices.RegisterChannel(ipServerChannel, false);
             helpers.LogError("Info: WatcherRemoter.CreateServerChannel RegisterChannel ok", true);
