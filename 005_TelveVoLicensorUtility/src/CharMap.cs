@@ -149,7 +149,7 @@ namespace TelveVo.Licensor.Utility
 
             int chars = modified.Length - 1;
             int check = 0;
-            byte[] result = new byte[((((chars * 5) + 7) >> 3))];
+            byte[] result = new byte[(chars * 5) >> 3];
             int index = 0;
 
             ushort stream = 0;
@@ -175,11 +175,6 @@ namespace TelveVo.Licensor.Utility
                 }
 
                 mask -= 5;
-            }
-
-            if (mask < 11)
-            {
-                result[index++] = (byte)((stream & 0xFF00) >> 8);
             }
 
             int compare = Map.Decode(modified[chars]);

@@ -108,7 +108,9 @@ namespace TelveVo.Licensor.Utility
                 stream |= data[sindex++] << 16;
 
                 PackCodePoint(stream, 3, out point);
-                point ^= I24;
+                // Points of 2^24 and above fit five Base30 digits only unmasked.
+                if (point < (1 << 24))
+                    point ^= I24;
 
                 for (int index = 0; index < 5; ++index)
                 {
@@ -217,7 +219,8 @@ namespace TelveVo.Licensor.Utility
                 group += key;
                 check += key * P35[0];
 
-                group ^= I24;
+                if (group < (1 << 24))
+                    group ^= I24;
 
                 int value;
                 int length;
