@@ -177,7 +177,6 @@ namespace TelveVo.ModelDb.TypeLib
 		DbDataReader GetModelListModels(int listId,DefaultModelList defaultListId, string sourcePath);
 		DbDataReader GetModelLists(int userId);
 		DataTable GetModelRevisions(int modelId);
-		string GetAbsoluteUrl(string pathName, string relativePath);
 		
 		/// <summary>
 		/// The DataTable and reader variants take identical arguments so a filter change must be

@@ -311,7 +311,7 @@ namespace TelveVo.EcatUi
             // A failed lookup leaves the path null, and Directory.Exists returns false for null,
             // so the save dialog then keeps its previous folder.
             myLayoutsPath =
-              db.GetAbsoluteUrl("$My Layouts", "");
+              ((ResolutionInterface)db).GetAbsoluteUrl("$My Layouts", "");
           }
         }
         catch(Exception ex)

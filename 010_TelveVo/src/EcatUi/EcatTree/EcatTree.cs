@@ -1053,7 +1053,7 @@ namespace TelveVo.EcatUi.EcatTree
                 ModelListSubNode listNode = ContextAccessedNode as ModelListSubNode;
                 if (listNode != null)
                 {
-                    string fileName = GetFileNameFromUser(db.GetAbsoluteUrl("$My Layouts", ""));
+                    string fileName = GetFileNameFromUser(((ResolutionInterface)db).GetAbsoluteUrl("$My Layouts", ""));
                     if (fileName != null)
                         ecatUserControl.CreateComponentPackageFromModelList(fileName, listNode.Id, listNode.DefaultListId, listNode.SourcePath);
                 }
@@ -1067,7 +1067,7 @@ namespace TelveVo.EcatUi.EcatTree
                 IdTreeNode rootNode = ContextAccessedNode;
                 if (rootNode != null)
                 {
-                    string fileName = GetFileNameFromUser(db.GetAbsoluteUrl("$My Layouts", ""));
+                    string fileName = GetFileNameFromUser(((ResolutionInterface)db).GetAbsoluteUrl("$My Layouts", ""));
                     if (fileName != null)
                         this.ecatUserControl.CreateComponentPackageFromLocalDirectory(fileName, rootNode.Value);
                 }
@@ -1081,7 +1081,7 @@ namespace TelveVo.EcatUi.EcatTree
                 IdTreeNode idNode = ContextAccessedNode;
                 if (idNode != null) 
                 {
-                    string fileName = GetFileNameFromUser(db.GetAbsoluteUrl("$My Layouts", ""));
+                    string fileName = GetFileNameFromUser(((ResolutionInterface)db).GetAbsoluteUrl("$My Layouts", ""));
                     if (fileName != null)
                     {
                         fileName = this.ecatUserControl.SaveFileDialog.FileName;
