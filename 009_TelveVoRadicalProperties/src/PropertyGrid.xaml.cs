@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using TelveVo.Create3D;
 using Syncfusion.Windows.Tools.Controls;
 using vcCOM;
 using System.Windows.Threading;

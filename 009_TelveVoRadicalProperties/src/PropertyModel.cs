@@ -137,7 +137,7 @@ namespace TelveVo.Radical.Properties
             {
                 // Queued asynchronously, so the ignore flag is checked at run time, after Value's
                 // setter has already cleared it.
-                this.Dispatcher.BeginInvoke(new ValueChangedHandler(doValueChanged));
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ValueChangedHandler(doValueChanged));
             }
         }
 

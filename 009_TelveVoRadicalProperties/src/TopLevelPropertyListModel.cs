@@ -257,7 +257,7 @@ namespace TelveVo.Radical.Properties
 			if (Dispatcher.CheckAccess())
 				doPropertyCreated(Name);
 			else
-				Dispatcher.BeginInvoke(new PropertyListChangeHandler(doPropertyCreated), Name);
+				Dispatcher.BeginInvoke(DispatcherPriority.Normal, new PropertyListChangeHandler(doPropertyCreated), Name);
 		}
 
 		public void notifyPropertyDeleted(string Name)
@@ -265,7 +265,7 @@ namespace TelveVo.Radical.Properties
 			if (Dispatcher.CheckAccess())
 				doPropertyDeleted(Name);
 			else
-				Dispatcher.BeginInvoke(new PropertyListChangeHandler(doPropertyDeleted), Name);
+				Dispatcher.BeginInvoke(DispatcherPriority.Normal, new PropertyListChangeHandler(doPropertyDeleted), Name);
 		}
 
 		public void notifyPropertyValueChanged(string Name, object Value)
