@@ -22,13 +22,14 @@ namespace vc3DCreate
     {
         
         /// <summary>
-        /// SpecialName marks this as the getter of the COM property PropertyCount. On the class it
-        /// is called as a method. Through an interface reference the same value is read as the
-        /// PropertyCount property. The other get_ members below follow the same pattern.
+        /// The COM property PropertyCount: the runtime forwards its getter to the COM object. The
+        /// other read-only properties below follow the same pattern.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_PropertyCount();
+        public virtual extern int PropertyCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         /// <summary>
         /// The name comes back as a BSTR, and the marshaller converts it to a managed string.
@@ -53,9 +54,11 @@ namespace vc3DCreate
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void setProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Name, [In()] [MarshalAs(UnmanagedType.Struct)] object Value);
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern bool get_CanCreateProperties();
+        public virtual extern bool CanCreateProperties
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern bool canDeleteProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Name);
@@ -73,9 +76,11 @@ namespace vc3DCreate
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void deleteProperty([In()] [MarshalAs(UnmanagedType.BStr)] string Name);
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_CommandCount();
+        public virtual extern int CommandCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.BStr)]
@@ -90,34 +95,42 @@ namespace vc3DCreate
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void save([In()] [MarshalAs(UnmanagedType.BStr)] string Uri);
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern vcCOM.IvcNode get_RootNode();
+        public virtual extern vcCOM.IvcNode RootNode
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]
         public virtual extern vcCOM.IvcComponent createComponent([In()] [MarshalAs(UnmanagedType.BStr)] string Name);
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_ComponentCount();
+        public virtual extern int ComponentCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]
         public virtual extern vcCOM.IvcComponent getComponent([In()] int Index);
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_FeatureTypeCount();
+        public virtual extern int FeatureTypeCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.BStr)]
         public virtual extern string getFeatureType([In()] int Index);
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_BehaviourTypeCount();
+        public virtual extern int BehaviourTypeCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.BStr)]
@@ -137,9 +150,11 @@ namespace vc3DCreate
         [return: MarshalAs(UnmanagedType.Interface)]
         public virtual extern vcCOM.IvcCollisionDetector createCollisionDetector();
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_SelectionCount();
+        public virtual extern int SelectionCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -153,9 +168,11 @@ namespace vc3DCreate
         [return: MarshalAs(UnmanagedType.Interface)]
         public virtual extern vcCOM.IvcComponent findComponent([In()] [MarshalAs(UnmanagedType.BStr)] string Name);
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_MaterialCount();
+        public virtual extern int MaterialCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -399,9 +416,11 @@ namespace vc3DCreate
         [MethodImpl(MethodImplOptions.InternalCall)]
         extern void vcCOM.IvcApplication2.removeClient([In()] [MarshalAs(UnmanagedType.Interface)] ref vcCOM.IvcClient Client);
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_LayoutItemCount();
+        public virtual extern int LayoutItemCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -425,10 +444,12 @@ namespace vc3DCreate
         /// <summary>
         /// There is no setter counterpart. The current view is changed only through setCurrentView.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        public virtual extern vcCOM.IvcView get_CurrentView();
+        public virtual extern vcCOM.IvcView CurrentView
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.Interface)]
+            get;
+        }
 
         /// <summary>
         /// View is an interface pointer passed by value, so the caller keeps its own reference.
@@ -436,9 +457,11 @@ namespace vc3DCreate
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern void setCurrentView([In()] [MarshalAs(UnmanagedType.Interface)] vcCOM.IvcView View);
         
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_ViewCount();
+        public virtual extern int ViewCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -492,9 +515,11 @@ namespace vc3DCreate
         [MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern bool getCursorOnHandle([In()] int CursorX, [In()] int CursorY, [In()] int Threshold, [Out()] [MarshalAs(UnmanagedType.Interface)] out vcCOM.IvcPropertyList HitHandle, [Out()] [MarshalAs(UnmanagedType.Struct)] out object HitMatrix);
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_LayerCount();
+        public virtual extern int LayerCount
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -538,21 +563,27 @@ namespace vc3DCreate
         /// Read-only COM property returned as a SAFEARRAY, marshalled the same way as
         /// getECatPathFromUri.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern Array get_LocalECatPaths();
+        public virtual extern Array LocalECatPaths
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
 
         /// <summary>
         /// Read-only COM property returned as a SAFEARRAY. Element types are set by the
         /// application, as for the local paths.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern Array get_RemoteECatPaths();
+        public virtual extern Array RemoteECatPaths
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
 
-        [MethodImpl(MethodImplOptions.InternalCall)]
-        [SpecialName]
-        public virtual extern int get_CurrentUserId();
+        public virtual extern int CurrentUserId
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
 
         /// <summary>
         /// Returns a SAFEARRAY. translateName is sent as a COM boolean, and pathId identifies the

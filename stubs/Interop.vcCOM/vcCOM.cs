@@ -209,6 +209,7 @@ namespace vcCOM
 	}
 
 	/// <summary>Source (event) interface of the host's controls; the repo handles no event of it.</summary>
+	[System.Runtime.InteropServices.Guid("54CC84EC-A5B6-41AD-9ADD-F5A9624B7DEC")]
 	public interface IvcApplicationControlEvents
 	{
 	}
