@@ -38,14 +38,6 @@ namespace TelveVo.ModelDb
 		void AddParameterWithValue(string name, SqlDbType type, int length, object value);
 	}
 
-	[System.Runtime.InteropServices.ComVisible(false)]
-	interface DbObjectFactory
-	{
-		DbCommandWrapper GetCommandWrapper(string sql, DbConnection cn, Helpers helpers);
-		DbCommandWrapper GetCommandWrapper(string sql, DbConnection cn, DbTransaction transaction, Helpers helpers);
-		DbConnection GetConnection(string connectionString);
-		bool VerifyDatabase(string connectionString);
-	}
 
 
 	#endregion
