@@ -8,7 +8,6 @@ using System.Resources;
 using System.Reflection;
 using System.Data.Common;
 using System.Diagnostics;
-using DataConfiguration = TelveVo.ModelDb.TypeLib.Configuration.DataConfiguration;
 
 
 namespace TelveVo.EcatUi

@@ -1455,6 +1455,64 @@ namespace TelveVo.EcatUi
         }
 
         /// <summary>
+        /// Adds the command to the model context menu once; a null or empty name removes all added
+        /// commands. A click raises RunModelContextCommand for each selected model.
+        /// </summary>
+        public void AddModelContextCommand(string commandName)
+        {
+            if (string.IsNullOrEmpty(commandName))
+            {
+                foreach (ToolStripItem item in modelContextCommands)
+                {
+                    cmModels.Items.Remove(item);
+                }
+                modelContextCommands.Clear();
+            }
+            else if (!cmModels.Items.ContainsKey(commandName))
+            {
+                ToolStripMenuItem item = new ToolStripMenuItem(commandName);
+                item.Name = commandName;
+                item.Click += new System.EventHandler(modelContextCommand_Click);
+                cmModels.Items.Add(item);
+                modelContextCommands.Add(item);
+            }
+        }
+
+        private List<ToolStripItem> modelContextCommands = new List<ToolStripItem>();
+
+        private void modelContextCommand_Click(object sender, System.EventArgs e)
+        {
+            ToolStripItem command = (ToolStripItem)sender;
+            foreach (ListViewItem selectedItem in lvModels.GetSelectedItems())
+            {
+                ModelListViewItem item = selectedItem as ModelListViewItem;
+                if (item != null && listener != null)
+                {
+                    RunModelContextCommandEventArgs args = new RunModelContextCommandEventArgs();
+                    args.CommandName = command.Name;
+                    args.ModelUri = item.Url;
+                    System.Data.DataTable model;
+                    lock (db)
+                    {
+                        model = db.GetModel(item.Id);
+                    }
+                    if (model != null && model.Rows.Count > 0 && model.Rows[0]["vcid"] != System.DBNull.Value)
+                    {
+                        args.ModelVcid = (string)model.Rows[0]["vcid"];
+                    }
+                    try
+                    {
+                        listener.RunModelContextCommand(this, args);
+                    }
+                    catch (Exception exc)
+                    {
+                        helpers.LogError("EcatUserControl.RunModelContextCommand", exc);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// An invalid filter blanks the header instead of showing a count.
         /// </summary>
         internal void ShowStatusGbModelsStatus(int items, bool validFilter)

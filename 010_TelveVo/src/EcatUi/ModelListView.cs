@@ -974,7 +974,7 @@ namespace TelveVo.EcatUi
             {
                 cmModels.Items["openToolStripMenuItem"].Visible                 = true;
                 if ( ecatUc.ModelListId > 0 && !ecatUc.SearchAllChecked 
-                    && ecatUc.DefaultModelListId == -1 )
+                    && ecatUc.DefaultModelListId == DefaultModelList.NonDefault )
                 {
                     cmModels.Items["removeFromModelListToolStripMenuItem"].Visible
                                                                                 = true;

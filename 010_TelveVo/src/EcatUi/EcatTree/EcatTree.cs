@@ -75,7 +75,23 @@ namespace TelveVo.EcatUi.EcatTree
             LocalFolderOpen,
             ConflictFolderOpen,
             CreateComponentPackage,
+
+            // The same images under the names the nodes use.
+            FileSystemList = ClosedFolder,
+            FileSystemList2 = OpenFolder,
+            MyVariantList = ModelList,
+            MyGenericVariantList = Favorit,
+            AddModelList = AddNewList,
+            CreatePackage = CreateComponentPackage,
         }
+
+        /// <summary>
+        /// Id of the "Add list" action node (NodeId.NewModelList); the "Create package" node takes
+        /// the next lower id. ModelListIdMax is the DefaultListId of the first action node
+        /// (DefaultModelList.AddNewList), the second takes ModelListIdMax + 1.
+        /// </summary>
+        public const int NewModelListId = (int)NodeId.NewModelList;
+        public const int ModelListIdMax = (int)DefaultModelList.AddNewList;
 
         /// <summary>
         /// A path of tree nodes. Each element is either a node text (string) or a NodeId, and a

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 using TelveVo.ModelDb.TypeLib;
 using System.Data;
 
-using DataConfiguration = TelveVo.ModelDb.TypeLib.Configuration.DataConfiguration;
 
 namespace TelveVo.EcatUi.EcatTree
 {

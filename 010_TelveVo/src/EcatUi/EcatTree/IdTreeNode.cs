@@ -189,7 +189,7 @@ namespace TelveVo.EcatUi.EcatTree
             {
                 if (this.ids.Count > 0 && this.Id < 0)
                 {
-                    return (TelveVo.EcatUi.EcatTree.NodeId)(this.Id);
+                    return (EcatTree.NodeId)(this.Id);
                 }
                 else
                     return this.Text;
@@ -199,7 +199,7 @@ namespace TelveVo.EcatUi.EcatTree
         /// Counts nodes up to the first non-IdTreeNode ancestor, then fills the path from the end.
         /// At depth 2 the path is [top, parent, this].
         /// </summary>
-        public TelveVo.EcatUi.EcatTree.NodePath GetNamePath()
+        public EcatTree.NodePath GetNamePath()
         {
             IdTreeNode branchNode = this.Parent as IdTreeNode;
             int nodeCount = 1;

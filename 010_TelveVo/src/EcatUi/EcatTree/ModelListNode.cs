@@ -3,7 +3,6 @@ using System.Text;
 using TelveVo.ModelDb.TypeLib;
 using System.Reflection;
 using System.Resources;
-using DataConfiguration = TelveVo.ModelDb.TypeLib.Configuration.DataConfiguration;
 using System.Data.Common;
 using System.Diagnostics;
 
@@ -41,11 +40,11 @@ namespace TelveVo.EcatUi.EcatTree
 
         int currentPid = Process.GetCurrentProcess().Id;
 
+        ModelListSubNode modelListSubNode;
         if (reader != null)
         {
           BeginUpdate();
           Nodes.Clear();
-          ModelListSubNode modelListSubNode;
           while (reader.Read())
           {
             int id = (int)reader["id"];

@@ -120,6 +120,14 @@ namespace TelveVo.EcatUi.FileSystemImageList {
 		
 		private void AddFolderIcon(uint flags)
 		{
+			if (!Shell32.Available)
+			{
+				// Without shell32 the control's own folder icons stand in.
+				string name = (flags & Shell32.SHGFI_OPENICON) != 0 ? "Browse_Folder_Open.ico" : "Browse_Folder_Closed.ico";
+				theLargeImageList.Images.Add(Ecathelpers.LoadIcon(name, sizeLarge));
+				theSmallImageList.Images.Add(Ecathelpers.LoadIcon(name, sizeSmall));
+				return;
+			}
 			// SHGFI_USEFILEATTRIBUTES makes the shell use the directory attribute instead of a
 			// real path, so a null path still yields a folder icon.
 			flags = Convert.ToUInt32(Convert.ToInt32(flags) 
@@ -154,7 +162,8 @@ namespace TelveVo.EcatUi.FileSystemImageList {
 
 		private int AddFileIcon(string filename, string extension)
 		{
-			if(filename != null)
+			// Without shell32 every file type shows the generic image.
+			if(filename != null && Shell32.Available)
 			{
 				System.Drawing.Icon myIcon;
 				Shell32.SHFILEINFO shInfo = new Shell32.SHFILEINFO();
