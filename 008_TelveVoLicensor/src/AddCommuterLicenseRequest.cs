@@ -23,5 +23,11 @@ namespace TelveVo.Licensor
                 }
             }
         }
+
+        protected override void DoRequest()
+        {
+            RequestHandler.TryUseInternalLicenseStore();
+            ProcessError(Module1.VLSaddCommuterCode(commuterLicenseString));
+        }
     }
 }

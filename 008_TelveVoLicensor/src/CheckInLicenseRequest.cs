@@ -14,5 +14,15 @@ namespace TelveVo.Licensor
 		{
 			this.licenseInfo = licenseInfo;
 		}
+
+		/// <summary>
+		/// Returns the checked-out commuter code to the license server.
+		/// </summary>
+		protected override void DoRequest()
+		{
+			RequestHandler.TryUseNetworkLicenseStore();
+			ProcessError(Module1.VLScheckIn(licenseInfo.FeatureName, licenseInfo.FeatureVersion));
+			licenseInfo.resetClientInfo();
+		}
 	}
 }

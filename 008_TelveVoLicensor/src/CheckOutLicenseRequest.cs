@@ -16,5 +16,12 @@ namespace TelveVo.Licensor
 			this.licenseInfo = licenseInfo;
 			this.requestedDuration = requestedDuration;
 		}
+
+		protected override void DoRequest()
+		{
+			RequestHandler.TryUseNetworkLicenseStore();
+			ProcessError(Module1.VLScheckOut(licenseInfo.FeatureName, licenseInfo.FeatureVersion, requestedDuration));
+			licenseInfo.resetClientInfo();
+		}
 	}
 }

@@ -14,5 +14,11 @@ namespace TelveVo.Licensor
 		{
 			this.licenseInfo = licenseInfo;
 		}
+
+		protected override void DoRequest()
+		{
+			RequestHandler.TryUseInternalLicenseStore();
+			ProcessError(Module1.VLScleanExpiredCommuterCode(licenseInfo.FeatureName, licenseInfo.FeatureVersion));
+		}
 	}
 }

@@ -77,5 +77,38 @@ namespace TelveVo.Licensor
                 RequestHandler.SetLastNetworkAccessStatus(isAccessible);
             }
         }
+
+        /// <summary>
+        /// The features found, one entry per feature name and version.
+        /// </summary>
+        public IFeatureInfo[] InfoObjects
+        {
+            get { return new List<IFeatureInfo>(featureInfoMap.Values).ToArray(); }
+        }
+
+        /// <summary>
+        /// Adds the counts of the store in use (for the feature, or all) to featureInfoMap.
+        /// </summary>
+        private unsafe void queryFeatures()
+        {
+            feature_info_struct info;
+            bool isStandalone = !RequestHandler.ContactsLicenseServer;
+            uint status;
+
+            for (int index = 0; (status = Module1.VLSgetFeatureInfo(featureName, featureVersion, index, &info)) == 0; index++)
+            {
+                byte* p = (byte*)&info;
+                string name = new string((sbyte*)p + 4);
+                string version = new string((sbyte*)p + 69);
+                FeatureInfo entry;
+                if (featureInfoMap.TryGetValue(name + '$' + version, out entry))
+                    entry.AddCounts(isStandalone, *((int*)(p + 148)), *((int*)(p + 152)), *((int*)(p + 156)), *((int*)(p + 160)));
+                else
+                    featureInfoMap[name + '$' + version] = new FeatureInfo(isStandalone, name, version,
+                        *((int*)(p + 148)), *((int*)(p + 152)), *((int*)(p + 156)), *((int*)(p + 160)));
+            }
+            if (status != Module1.NoMoreEntries)
+                ProcessError(status);
+        }
     }
 }

@@ -76,5 +76,28 @@ namespace TelveVo.Licensor
 				RequestHandler.SetLastNetworkAccessStatus(success);
 			}
 		}
+
+		/// <summary>
+		/// Adds the licenses of the store in use (for the feature, or all), each with its feature's
+		/// record; with a product key, only the licenses issued for that key.
+		/// </summary>
+		private unsafe void queryLicenses()
+		{
+			license_info_struct info;
+			feature_info_struct finfo;
+			uint status;
+
+			for (int index = 0; (status = Module1.VLSgetLicenseInfo(featureName, featureVersion, index, &info)) == 0; index++)
+			{
+				string name = new string((sbyte*)&info + 4);
+				string version = new string((sbyte*)&info + 69);
+				ProcessError(Module1.VLSgetFeatureInfo(name, version, 0, &finfo));
+				LicenseInfo licenseInfo = new LicenseInfo(&info, &finfo);
+				if (productKey == null || K30.FilterKey(licenseInfo.ProductKey) == productKey)
+					infoObjects.Add(licenseInfo);
+			}
+			if (status != Module1.NoMoreEntries)
+				ProcessError(status);
+		}
 	}
 }

@@ -33,5 +33,11 @@ namespace TelveVo.Licensor
             string result = this.lockCode;
             return result;
         }
+
+        protected override void DoRequest()
+        {
+            RequestHandler.TryUseInternalLicenseStore();
+            ProcessError(Module1.VLSgetLockCode(machineId, out lockCode));
+        }
     }
 }

@@ -6,6 +6,11 @@ namespace TelveVo.Licensor
 	public enum InitializationMode
 	{
 		Client,
-		ServerManager
+		ServerManager,
+		/// <summary>
+		/// The client mode's name for the initialize request: a client reads its licences and
+		/// server settings from the local settings file (RequestHandler.IsLocalMode).
+		/// </summary>
+		LoadLicenseFileFromLocalApplicationData = Client
 	}
 }

@@ -25,5 +25,12 @@ namespace TelveVo.Licensor
 		{
 			get { return remoteCommuterCode; }
 		}
+
+		protected override void DoRequest()
+		{
+			RequestHandler.TryUseNetworkLicenseStore();
+			ProcessError(Module1.VLSissueRemoteCommuterCode(licenseInfo.FeatureName, licenseInfo.FeatureVersion,
+				targetMachineLockCode, checkOutTimeDays, out remoteCommuterCode));
+		}
 	}
 }

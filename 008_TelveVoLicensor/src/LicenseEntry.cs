@@ -13,5 +13,13 @@ namespace TelveVo.Licensor
 		public DateTime? ExpirationDate;
 
 		public bool IsExclusive;
+
+		/// <summary>
+		/// Orders entries by their licence string, so the same licence is found and stored once.
+		/// </summary>
+		public int CompareTo(object obj)
+		{
+			return string.CompareOrdinal(LicenseString, ((LicenseEntry)obj).LicenseString);
+		}
 	}
 }

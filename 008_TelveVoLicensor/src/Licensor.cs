@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
-using VcPrivateUIControls;
 using TelveVo.Licensor.Utility;
 
 namespace TelveVo.Licensor {

@@ -154,6 +154,10 @@ namespace TelveVo.Licensor
                     b64 = new Base64();
                     idPart = pKey.Decode(this.idPart);
                     secret = b64.Decode(this.secret);
+                    // A part that does not decode (e.g. a changed character that breaks the id's
+                    // own check character) makes the id invalid.
+                    if (idPart == null || secret == null)
+                        return false;
                     calcChecksum = generateChecksum(idPart, secret);
                     returnValue = calcChecksum == this.checksum;
                 }

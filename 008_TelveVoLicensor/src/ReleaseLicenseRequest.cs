@@ -23,5 +23,14 @@ namespace TelveVo.Licensor
                 }
             }
         }
+
+        /// <summary>
+        /// Releases the handle; it stays in localHandles (and is renewed) unless the release succeeds.
+        /// </summary>
+        protected override void DoRequest()
+        {
+            ProcessError(Module1.LSRelease(handle));
+            localHandles.Remove(handle);
+        }
     }
 }

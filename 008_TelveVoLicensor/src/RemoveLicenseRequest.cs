@@ -18,5 +18,11 @@ namespace TelveVo.Licensor
 			this.featureVersion = featureVersion;
 			this.licenseHash = licenseHash;
 		}
+
+		protected override void DoRequest()
+		{
+			RequestHandler.TryUseNetworkLicenseStore();
+			ProcessError(Module1.VLSremoveFeature(featureName, featureVersion, licenseHash));
+		}
 	}
 }

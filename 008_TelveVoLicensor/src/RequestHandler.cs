@@ -51,7 +51,7 @@ namespace TelveVo.Licensor
                 // Queue the request; result will be handled next round.
                 request = new UpdateLicensesRequest();
                 // A request cannot be queued twice, because QueueRequest rejects any state other
-                // than Inactive. That is why a fresh request is built here instead of reusing the
+                // than NotQueued. That is why a fresh request is built here instead of reusing the
                 // one that failed.
                 RequestHandler.QueueRequest(request);
             }
@@ -297,6 +297,133 @@ namespace TelveVo.Licensor
         static public bool IsLocalMode()
         {
             return useConfigFile;
+        }
+
+        /// <summary>
+        /// Start the licensing runtime and read the stored settings for the first user; later
+        /// users are only counted (see Terminate).
+        /// </summary>
+        /// <param name="useConfigFile">True for a client, which works from the settings file
+        /// (see IsLocalMode).</param>
+        static public void Initialize(bool useConfigFile)
+        {
+            if (shareCount == 0)
+            {
+                unsafe
+                {
+                    Request.ProcessError(Module1.VLSinitialize());
+                }
+                RequestHandler.useConfigFile = useConfigFile;
+                ReadConfiguration();
+                renewalTimer = new Timer(RenewalTimerCallback, null, renewalPeriod, renewalPeriod);
+            }
+            ++shareCount;
+        }
+
+        /// <summary>
+        /// Read the persistent license server information and installed licenses written by
+        /// WriteConfiguration. A missing or unreadable file leaves the settings as they are; a
+        /// stored license that no longer decodes and verifies is dropped.
+        /// </summary>
+        static public void ReadConfiguration()
+        {
+            LicensorSettings settings = null;
+            XmlSerializer serializer = new XmlSerializer(typeof(LicensorSettings));
+            IsolatedStorageFileStream settingsStream = null;
+            IsolatedStorageFile storageArea = null;
+
+            try
+            {
+                storageArea = IsolatedStorageFile.GetMachineStoreForAssembly();
+                try
+                {
+                    if (storageArea.GetFileNames("LicensorSharedSettings.xml").Length == 0)
+                        return;
+                    settingsStream = new IsolatedStorageFileStream(
+                        "LicensorSharedSettings.xml",
+                        FileMode.Open, FileAccess.Read, storageArea);
+                    try
+                    {
+                        settings = (LicensorSettings)serializer.Deserialize(settingsStream);
+                    }
+                    finally
+                    {
+                        settingsStream.Close();
+                    }
+                }
+                finally
+                {
+                    storageArea.Close();
+                }
+            }
+            catch (IOException)
+            {
+                return;
+            }
+            catch (InvalidOperationException)
+            {
+                // Not a settings document.
+                return;
+            }
+
+            SetLicenseServer(settings.UseLicenseServer, settings.LicenseServerName,
+                settings.LicenseServerPort);
+            lock (licenseServerInfoLock)
+            {
+                installedLicenses.Clear();
+            }
+            foreach (String licenseString in settings.InstalledLicenses ?? new String[0])
+            {
+                try
+                {
+                    AddLicenseRequest.InstallLicense(licenseString);
+                }
+                catch (LicenseException)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Direct the licensing runtime to the local license store.
+        /// </summary>
+        /// <returns>True if the local store can be used.</returns>
+        static public bool TryUseInternalLicenseStore()
+        {
+            contactsLicenseServer = false;
+            unsafe
+            {
+                return Module1.VLSuseServer(null) == 0;
+            }
+        }
+
+        /// <summary>
+        /// Direct the licensing runtime to the configured license server.
+        /// </summary>
+        /// <returns>True if a license server is configured and can be used.</returns>
+        static public bool TryUseNetworkLicenseStore()
+        {
+            String server;
+
+            lock (licenseServerInfoLock)
+            {
+                if (!useLicenseServer || String.IsNullOrEmpty(licenseServerHost))
+                    return false;
+                server = licenseServerHost + ":" + licenseServerPort;
+            }
+            contactsLicenseServer = true;
+            unsafe
+            {
+                return Module1.VLSuseServer(server) == 0;
+            }
+        }
+
+        /// <summary>
+        /// True while the runtime is directed to the license server rather than the local store.
+        /// </summary>
+        static public bool ContactsLicenseServer
+        {
+            get { return contactsLicenseServer; }
         }
 
         /// <summary>
@@ -1043,9 +1170,9 @@ namespace TelveVo.Licensor
         /// <param name="request">The request to queue.</param>
         static public void QueueRequest(Request request)
         {
-            // A request can be queued only from the Inactive state. After that it moves to Queued,
+            // A request can be queued only from the NotQueued state. After that it moves to Queued,
             // then Processing, then Completed.
-            if (request.GetState() != RequestState.Inactive)
+            if (request.GetState() != RequestState.NotQueued)
                 throw new InvalidOperationException();
 
             lock (queueLock)
@@ -1066,14 +1193,12 @@ namespace TelveVo.Licensor
         {
             Exception exception = null;
 
-            // Finish immediately if request is already completed.
-            if (request.GetState() == RequestState.Completed)
-                return;
-
             // Throw error if inactive.
-            if (request.GetState() == RequestState.Inactive)
+            if (request.GetState() == RequestState.NotQueued)
                 throw new InvalidOperationException();
 
+            // A request that has already completed is waited on too (WaitForCompletion returns at
+            // once), so its exception is rethrown rather than lost.
             // Grab the exception and release the request.
             request.WaitForCompletion();
             // The exception is read before Close, because Close releases the request.
@@ -1214,5 +1339,11 @@ namespace TelveVo.Licensor
         /// </summary>
         static private bool notifyingClients = false;
         static private bool useConfigFile = false;
+        static private bool contactsLicenseServer = false;
+        /// <summary>
+        /// Milliseconds between license renewals; a failed renewal starts the five-minute grace
+        /// countdown of RenewalTimerCallback.
+        /// </summary>
+        static private int renewalPeriod = 60 * 1000;
     }
 }

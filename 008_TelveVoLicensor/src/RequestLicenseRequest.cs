@@ -35,5 +35,32 @@ namespace TelveVo.Licensor
             uint result = this.handle;
             return result;
         }
+
+        /// <summary>
+        /// Requests the license from the license server if one is configured, else from the local
+        /// store; a granted handle is kept in localHandles for renewal.
+        /// </summary>
+        protected override unsafe void DoRequest()
+        {
+            uint newHandle = 0;
+            bool network = RequestHandler.TryUseNetworkLicenseStore();
+
+            if (!network)
+                RequestHandler.TryUseInternalLicenseStore();
+            try
+            {
+                ProcessError(Module1.LSRequest(featureName, featureVersion, &newHandle));
+            }
+            catch (LicenseServerException)
+            {
+                if (network)
+                    RequestHandler.SetLastNetworkAccessStatus(false);
+                throw;
+            }
+            if (network)
+                RequestHandler.SetLastNetworkAccessStatus(true);
+            handle = newHandle;
+            localHandles.Add(handle);
+        }
     }
 }

@@ -39,5 +39,12 @@ namespace TelveVo.Licensor
             string result = revocationTicket;
             return result;
         }
+
+        protected override void DoRequest()
+        {
+            RequestHandler.TryUseInternalLicenseStore();
+            ProcessError(Module1.VLSrevokeByFeature(featureName, featureVersion, count, revocationPassword,
+                out revocationTicket));
+        }
     }
 }

@@ -35,5 +35,11 @@ namespace TelveVo.Licensor
             string result = revocationTicket;
             return result;
         }
+
+        protected override void DoRequest()
+        {
+            RequestHandler.TryUseInternalLicenseStore();
+            ProcessError(Module1.VLSrevokeByPermission(permissionTicket, affectedFeatures, out revocationTicket));
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace TelveVo.Licensor
             // Attempt to process a license check with the server.
             try
 			{
-				result = Module1.LSUpdate(handle, 0, 0, 0, 0);
+				result = Module1.LSUpdate(handle, 0, 0, 0, null);
 				// A result of zero means success. Any other result is passed to ProcessError.
 				if (result != 0)
 					ProcessError(result);
