@@ -146,7 +146,7 @@ namespace TelveVo.EcatUi
             serverChannel = null;
             try
             {
-                serverChannel = new IpcServerChannel(prop, provider, null);
+                serverChannel = new IpcServerChannel((string)prop["name"], (string)prop["portName"], provider);
                 System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(serverChannel, false);
             }
             catch (System.Security.SecurityException er)
