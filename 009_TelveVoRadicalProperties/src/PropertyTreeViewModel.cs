@@ -169,11 +169,11 @@ namespace TelveVo.Radical.Properties
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
-                    // Before reindexing, the previous sibling's offset is read; removing the first
-                    // child falls back to offset 1.
+                    // Before reindexing, the removed rows start where the previous sibling's rows
+                    // end; removing the first child falls back to offset 1.
                     if (e.OldStartingIndex > 0)
                     {
-                        oldLocalIndex = children[e.OldStartingIndex - 1].LocalRowIndex;
+                        oldLocalIndex = children[e.OldStartingIndex - 1].LocalRowIndex + children[e.OldStartingIndex - 1].VisibleCount;
                     }
                     else
                     {

@@ -145,12 +145,13 @@ namespace TelveVo.Radical.Properties
 						displayOrder = (int)rawOrder;
 				}
 
-				// The insertion keeps the children sorted by display order. Equal orders land at
-				// whatever index the binary search returns, so their original order is not
-				// guaranteed.
+				// The insertion keeps the children sorted by display order; equal orders go after
+				// the last equal one, so they keep the host's order.
 				int targetIndex = childDisplayOrders.BinarySearch(displayOrder);
 				if (targetIndex < 0)
 					targetIndex = ~targetIndex;
+				while (targetIndex < childDisplayOrders.Count && childDisplayOrders[targetIndex] == displayOrder)
+					targetIndex++;
 				PropertyTreeViewModel model = CreatePropertyModel(this, property, showPropertyLists);
 				if (model != null)
 				{

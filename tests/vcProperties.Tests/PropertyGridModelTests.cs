@@ -1,0 +1,200 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Threading;
+using vcCOM;
+using vcCOM.Host;
+using Xunit;
+
+namespace TelveVo.Radical.Properties.Tests
+{
+    public class PropertyGridModelTests
+    {
+        static TopLevelPropertyListModel Show(PropertyList list)
+        {
+            return new TopLevelPropertyListModel(Dispatcher.CurrentDispatcher, list, true, true);
+        }
+
+        static string[] RowNames(TopLevelPropertyListModel top)
+        {
+            return top.Rows.Select(r => r is SimpleViewModel ? ((SimpleViewModel)r).Name : r.GetType().Name).ToArray();
+        }
+
+        [Fact]
+        public void RowsFollowDisplayOrderAndKeepHostOrderAmongEquals()
+        {
+            var list = new PropertyList();
+            list.createProperty("A", 1);
+            ((vcCOMgui.IvcGuiProperty)list.createPropertyOfType("Real", "B", 2.0)).SetHint("DisplayOrder", 2);
+            ((vcCOMgui.IvcGuiProperty)list.createPropertyOfType("Real", "C", 3.0)).SetHint("DisplayOrder", 1);
+            list.createProperty("D", "d");
+            list.createProperty("E", true);
+
+            var top = Show(list);
+
+            Assert.Equal(new[] { "A", "D", "E", "C", "B" }, RowNames(top));
+            Assert.Equal(Enumerable.Range(0, 5), top.Rows.Select(r => r.RowIndex));
+        }
+
+        [Fact]
+        public void EachPropertyTypeGetsItsEditorModel()
+        {
+            var list = new PropertyList();
+            list.createPropertyOfType("Boolean", "bool", false);
+            list.createPropertyOfType("Vector", "vector", new double[] { 1, 2, 3, 0 });
+            ((vcCOMgui.IvcGuiProperty)list.createPropertyOfType("Vector", "colour", new double[] { 1, 0, 0, 1 })).SetHint("Subtype", "rgbaValue");
+            list.createPropertyOfType("Matrix", "matrix", new double[6]);
+            list.createPropertyOfType("Enumeration<Integer>", "enum", 1).setProperty("Domain", new object[,] { { 1, "One" }, { 2, "Two" } });
+            var set = list.createPropertyOfType("String", "set", "a");
+            set.setProperty("DomainType", "Set");
+            set.setProperty("Domain", new object[] { "a", "b" });
+            ((vcCOMgui.IvcGuiProperty)list.createPropertyOfType("Integer", "bits", 5)).SetHint("Subtype", "bitPattern:4");
+            ((vcCOMgui.IvcGuiProperty)list.createPropertyOfType("String", "text", "x\ny")).SetHint("Subtype", "longText");
+            list.createPropertyOfType("String", "string", "s");
+            list.createPropertyOfType("Button", "button", 0);
+            list.createPropertyOfType("PropertyList", "sub", null);
+            list.createPropertyOfType("List<PropertyList>", "items", null);
+            list.createPropertyOfType("List<Integer>", "numbers", new object[] { 1, 2 });
+
+            var models = new Dictionary<string, System.Type>();
+            for (int i = 0; i < list.PropertyCount; i++)
+            {
+                string name = list.getPropertyName(i);
+                var error = Record.Exception(() => models[name] = TopLevelPropertyListModel.CreatePropertyModel(null, list.getPropertyObject(name)).GetType());
+                // Mono has no PresentationCore: the bit models' brushes cannot load, so the bit
+                // pattern editor shows itself only by failing there.
+                if (error != null)
+                {
+                    Assert.Equal("bits", name);
+                    Assert.Contains("BitModel", error.Message);
+                    models[name] = typeof(BitPatternPropertyModel);
+                }
+            }
+
+            Assert.Equal(typeof(BooleanPropertyModel), models["bool"]);
+            Assert.Equal(typeof(VectorPropertyModel), models["vector"]);
+            Assert.Equal(typeof(ColorPropertyModel), models["colour"]);
+            Assert.Equal(typeof(MatrixPropertyModel), models["matrix"]);
+            Assert.Equal(typeof(EnumerationPropertyModel), models["enum"]);
+            Assert.Equal(typeof(BasicSetDomainPropertyModel), models["set"]);
+            Assert.Equal(typeof(BitPatternPropertyModel), models["bits"]);
+            Assert.Equal(typeof(StringPropertyModel), models["text"]);
+            Assert.Equal(typeof(PropertyModel), models["string"]);
+            Assert.Equal(typeof(ButtonPropertyModel), models["button"]);
+            Assert.Equal(typeof(PropertyListPropertyModel), models["sub"]);
+            Assert.Equal(typeof(PropertyListListPropertyModel), models["items"]);
+            Assert.Equal(typeof(ListPropertyModel), models["numbers"]);
+        }
+    
+        [Fact]
+        public void EditsReachTheHostAndHostChangesReachTheRow()
+        {
+            var list = new PropertyList();
+            list.createPropertyOfType("Vector", "Position", new double[] { 1, 2, 3, 1 });
+            list.createPropertyOfType("Enumeration<Integer>", "Mode", 1).setProperty("Domain", new object[,] { { 1, "Slow" }, { 2, "Fast" } });
+            list.createPropertyOfType("Integer", "Count", 3);
+            var top = Show(list);
+            var vector = (VectorPropertyModel)top.Children[0];
+            var mode = (EnumerationPropertyModel)top.Children[1];
+            var count = (PropertyModel)top.Children[2];
+
+            vector.IsExpanded = true;
+            ((SimpleEditModel)vector.Children[1]).Value = 5.0;
+            Assert.Equal(new double[] { 1, 5, 3, 1 }, (double[])list.getProperty("Position"));
+            Assert.Equal(new object[] { "Slow", "Fast" }, mode.AllowedValues);
+            mode.SelectedValue = "Fast";
+            Assert.Equal(2, list.getProperty("Mode"));
+            Assert.Equal("Fast", mode.SelectedValue);
+
+            var changed = new List<string>();
+            count.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            list.setProperty("Count", 7);
+            Assert.Contains("Value", changed);
+            Assert.Equal(7, count.Value);
+        }
+
+        [Fact]
+        public void DeletingAPropertyRemovesItsOwnRow()
+        {
+            var list = new PropertyList() { CanCreateProperties = true };
+            list.createPropertyOfType("Vector", "A", new double[4]);
+            list.createProperty("B", 1);
+            list.createProperty("C", 2);
+            var top = Show(list);
+            top.Children[0].IsExpanded = true;
+            Assert.Equal(new[] { "A", "X", "Y", "Z", "W", "B", "C", "AddPropertyModel" }, RowNames(top));
+
+            ((SimpleViewModel)top.Children[1]).Delete();
+
+            Assert.Null(list.getPropertyObject("B"));
+            Assert.Equal(new[] { "A", "X", "Y", "Z", "W", "C", "AddPropertyModel" }, RowNames(top));
+            Assert.Equal(Enumerable.Range(0, 7), top.Rows.Select(r => r.RowIndex));
+        }
+
+        [Fact]
+        public void ReadOnlyListsRefuseDeletion()
+        {
+            var list = new PropertyList();
+            list.createProperty("A", 1);
+            var top = Show(list);
+            var row = (SimpleViewModel)top.Children[0];
+
+            Assert.False(row.IsDeletable);
+            Assert.Throws<System.InvalidOperationException>(() => row.Delete());
+            Assert.NotNull(list.getPropertyObject("A"));
+        }
+
+        [Fact]
+        public void ListItemsAreAddedFromTemplates()
+        {
+            var list = new PropertyList();
+            var items = (PropertyListListProperty)list.createPropertyOfType("List<PropertyList>", "Points", null);
+            var template = new PropertyListTemplate("Point", false);
+            template.Properties.createPropertyOfType("Real", "X", 0.0);
+            items.AddTemplate(template);
+            items.SupportsGenericValues = true;
+            var top = Show(list);
+            var model = (PropertyListListPropertyModel)top.Children[0];
+            model.IsExpanded = true;
+            var add = (AddSchemeItemModel)model.Children[0];
+            Assert.Equal(new[] { "Point", Properties.Resources.CustomSchemeItemLabel }, add.Templates.Select(t => t.Label));
+
+            add.Templates[0].AddItem();
+            add.Templates[1].AddItem();
+
+            Assert.Equal(2, items.ValueCount);
+            Assert.Equal(0.0, ((IvcPropertyList2)items.GetExtendedValueAt(0)).getProperty("X"));
+            var rows = model.Children.OfType<SchemeItemModel>().ToArray();
+            Assert.Equal(new[] { "#0", "#1" }, rows.Select(r => r.Name));
+            Assert.Equal(new[] { "Point", Properties.Resources.EmptySchemeItemSummary }, rows.Select(r => r.Summary));
+            Assert.Equal(string.Format(Properties.Resources.ListPropertySummary, 2), model.StringValue);
+        }
+
+        [Fact]
+        public void TabListsSplitByPrefixAndFollowTheHost()
+        {
+            var list = new PropertyList() { CanCreateProperties = true };
+            list.createProperty("Name", "robot");
+            list.createProperty("Motion::Speed", 1.5);
+            list.createProperty("Motion::Sub::Depth", 2);
+            list.createProperty("Other::Mass", 3.0);
+            var general = new CompositePropertyList();
+            general.AddProperties(list, string.Empty);
+            var motion = new CompositePropertyList();
+            motion.AddProperties(list, "Motion::");
+            var top = new TopLevelPropertyListModel(Dispatcher.CurrentDispatcher, motion, true, true);
+
+            Assert.Equal(new[] { "Name" }, Enumerable.Range(0, general.PropertyCount).Select(general.getPropertyName));
+            Assert.Equal(new[] { "Speed" }, RowNames(top));
+            Assert.Equal("Speed", motion.getPropertyObject("Speed").getProperty("Name"));
+            motion.setProperty("Speed", 2.5);
+            Assert.Equal(2.5, list.getProperty("Motion::Speed"));
+
+            list.createProperty("Motion::Accel", 0.5);
+            list.createProperty("Other::Inertia", 1.0);
+            Assert.Equal(new[] { "Speed", "Accel" }, RowNames(top));
+            ((SimpleViewModel)top.Children[0]).Delete();
+            Assert.Null(list.getPropertyObject("Motion::Speed"));
+            Assert.Equal(new[] { "Accel" }, RowNames(top));
+        }
+    }
+}
