@@ -129,6 +129,40 @@ namespace TelveVo.Licensor.Tests
 		}
 
 		[Fact]
+		public void ProcessErrorMapsNativeStatusesToLicenseExceptions()
+		{
+			Request.ProcessError(0);
+			Assert.Throws<LicenseExpiredException>(() => Request.ProcessError(0xC800000D));
+			Assert.Throws<InvalidLicenseException>(() => Request.ProcessError(15));
+			Assert.Throws<LicenseServerException>(() => Request.ProcessError(82));
+			Assert.Throws<CodeErrorException>(() => Request.ProcessError(0x1142));
+			Assert.Throws<LicenseInUseException>(() => Request.ProcessError(110));
+			LicenseSystemException e = Assert.Throws<LicenseSystemException>(() => Request.ProcessError(9999));
+			Assert.Contains("9999", e.Message);
+		}
+
+		[Fact]
+		public void DecodedLicenseStringsGiveFeatureAndExpiry()
+		{
+			string name, version;
+			DateTime? expires;
+			bool exclusive;
+			Assert.True(Licensor.ParseDecodedString("x#\"Feature\" version \"2.0\", Mar 7,2024,exclusive",
+				out name, out version, out expires, out exclusive));
+			Assert.Equal("Feature", name);
+			Assert.Equal("2.0", version);
+			Assert.Equal(new DateTime(2024, 3, 7, 23, 59, 59), expires);
+			Assert.True(exclusive);
+			Assert.True(Licensor.ParseDecodedString("x#\"Feature\" version \"2.0\",y,shared",
+				out name, out version, out expires, out exclusive));
+			Assert.Null(expires);
+			Assert.False(exclusive);
+			Assert.False(Licensor.ParseDecodedString("x#\"Feature\" version \"2.0\",y",
+				out name, out version, out expires, out exclusive));
+			Assert.Null(name);
+		}
+
+		[Fact]
 		public void WaitForRequestRethrowsWhenTheRequestHasAlreadyCompleted()
 		{
 			RequestLicenseRequest request = new RequestLicenseRequest("Feature", "1.0");
