@@ -160,7 +160,7 @@ namespace CoreReader.Classes
             int i;
             for (i = filename.Length - 1; i >= 0; i--)
             {
-                if (filename[i] == '\\')
+                if (filename[i] == '\\' || filename[i] == '/')
                     break;
                 else
                     file = filename[i] + file;
@@ -189,7 +189,7 @@ namespace CoreReader.Classes
                         str_name = "";
                         flag_1 = false;
                     }
-                    else if (filename[i] == '\\')
+                    else if (filename[i] == '\\' || filename[i] == '/')
                         break;
                     else
                         str_name = filename[i] + str_name;
@@ -801,7 +801,7 @@ namespace CoreReader.Classes
                                 int flagmat = flagmatrix + 1;
                                 CallTHMatrix(ref vcRoot, ref vcFeature, ctChild, nextAppearance, flagmat, mat3, flag_feature);
                             }
-                            flag_feature = false;
+                            flag_feature = flagmatrix != 0;
                             break;
                         case 2:
                             if (!flag_feature)
