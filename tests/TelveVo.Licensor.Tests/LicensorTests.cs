@@ -58,6 +58,16 @@ namespace TelveVo.Licensor.Tests
 		}
 
 		[Fact]
+		public void HeartbeatOfAHandleNotGrantedIsRefused()
+		{
+			License license = new License(licensor, 7, "Feature", "1.0");
+			string response = null;
+			Assert.Throws<InvalidLicenseException>(() => license.Assert(null, ref response));
+			Assert.Throws<InvalidLicenseException>(() => license.Release());
+			Assert.True(license.IsValid);
+		}
+
+		[Fact]
 		public void QueriesFindNoValidLicense()
 		{
 			Assert.Empty(store.GetAllLicenses(LicenseLocations.All));
