@@ -2794,7 +2794,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
                 }
             }
 
-            if (onlyBrowsable || onlyUnhidden)
+            if (onlyBrowsable || onlyUnhidden || onlyUserAttributes || onlyDetailsShown)
             {
                 sql += "WHERE ";
             }

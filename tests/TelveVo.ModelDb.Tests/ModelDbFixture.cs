@@ -67,21 +67,18 @@ namespace TelveVo.ModelDb.Tests
 		}
 
 		/// <summary>
-		/// An uncompressed 24-bit Targa image of 2x2 pixels of one colour.
+		/// An uncompressed 24-bit Targa image of 2x2 pixels, rows bottom-up: red, red; white, red.
+		/// The top-left colour (white) is the one the catalogue makes transparent.
 		/// </summary>
-		public static byte[] Tga(byte b, byte g, byte r)
+		public static byte[] Tga()
 		{
 			byte[] tga = new byte[18 + 12];
 			tga[2] = 2;
 			tga[12] = 2;
 			tga[14] = 2;
 			tga[16] = 24;
-			for (int i = 18; i < tga.Length; i += 3)
-			{
-				tga[i] = b;
-				tga[i + 1] = g;
-				tga[i + 2] = r;
-			}
+			byte[] pixels = { 0, 0, 255, 0, 0, 255, 255, 255, 255, 0, 0, 255 };
+			pixels.CopyTo(tga, 18);
 			return tga;
 		}
 
@@ -99,7 +96,6 @@ namespace TelveVo.ModelDb.Tests
 		public void Dispose()
 		{
 			Db.Dispose();
-			if (Environment.GetEnvironmentVariable("KEEP") != null) return;
 			Cleanup();
 			Directory.Delete(Root, true);
 		}

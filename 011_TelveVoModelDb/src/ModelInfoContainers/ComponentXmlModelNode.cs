@@ -90,16 +90,13 @@ namespace TelveVo.ModelDb.ModelInfoContainers
             else if (child.Name.Equals("file"))
             {
                this.url = child.InnerText;
-               // Relative file and image paths are resolved against rootUrl; Url itself keeps the
-               // value exactly as written in the XML.
+               // Relative file and image paths are resolved against rootUrl, so Url is the URL
+               // stored for the model and a later synchronization finds it again.
                if (helpers.IsUrlRelative(this.url))
                {
-                  this.attributes["url"] = helpers.CombineUrls(rootUrl, this.url);
+                  this.url = helpers.CombineUrls(rootUrl, this.url);
                }
-               else
-               {
-                  this.attributes["url"] = this.url;
-               }
+               this.attributes["url"] = this.url;
             }
             else if (child.Name.Equals("image"))
             {
