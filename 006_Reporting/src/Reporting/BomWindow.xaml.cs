@@ -1,5 +1,5 @@
 using System;
-using vcCOM = Interop.vcCOM;
+using vcCOM;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms.Integration;
@@ -164,11 +164,11 @@ namespace Reporting
         {
             if (type == "csv")
             {
-                TelveVo.Radical.Reports.Exporters.ExportCsv(Report.GetTable(), uri);
+                Exporters.ExportCsv(Report.GetTable(), uri);
             }
             if (type == "excel")
             {
-                TelveVo.Radical.Reports.Exporters.ExportExcel(Report.GetTable(), uri);
+                Exporters.ExportExcel(Report.GetTable(), uri);
             }
         }
         #endregion
@@ -180,21 +180,21 @@ namespace Reporting
         /// </summary>
         void AutoExport(string uri)
         {
-            string ext = TelveVo.Radical.Reports.Exporters.GetExtension(uri);
+            string ext = Exporters.GetExtension(uri);
             ext = ext.ToLower();
             switch (ext)
             {
                 case ".csv":
-                    TelveVo.Radical.Reports.Exporters.ExportCsv(Report.GetTable(), uri);
+                    Exporters.ExportCsv(Report.GetTable(), uri);
                     break;
                 case ".xls":
-                    TelveVo.Radical.Reports.Exporters.ExportExcel(Report.GetTable(), uri);
+                    Exporters.ExportExcel(Report.GetTable(), uri);
                     break;
                 case ".xsd":
-                    TelveVo.Radical.Reports.Exporters.ExportSchema(Report.GetTable().DataSet, uri);
+                    Exporters.ExportSchema(Report.GetTable().DataSet, uri);
                     break;
                 case ".xml":
-                    TelveVo.Radical.Reports.Exporters.ExportData(Report.GetTable().DataSet, uri);
+                    Exporters.ExportData(Report.GetTable().DataSet, uri);
                     break;
             }
         }

@@ -4,7 +4,7 @@ using System.Data;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using vcCOM = Interop.vcCOM;
+using vcCOM;
 
 using TelveVo.Radical.Reports;
 

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows;
 using Microsoft.Win32;
-using vcCOM = Interop.vcCOM;
+using vcCOM;
 
 namespace Reporting
 {

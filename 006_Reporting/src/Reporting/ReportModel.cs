@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows;
 using Microsoft.Win32;
-using vcCOM = Interop.vcCOM;
+using vcCOM;
 
 
 using Syncfusion.Windows.Forms.Chart;

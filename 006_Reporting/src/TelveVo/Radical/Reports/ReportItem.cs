@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Windows.Controls;
-using vcCOM = Interop.vcCOM;
+using vcCOM;
 using System.Windows.Forms;
 using System.Windows;
 using System.Windows.Interop;
@@ -260,6 +260,7 @@ namespace TelveVo.Radical.Reports
         {
             Table.Clear();
             Table.Columns.Clear();
+            ColumnTypes.Clear();
             if (ReportForm != null)
             {
                 ReportForm.ReportDataClearAll();
