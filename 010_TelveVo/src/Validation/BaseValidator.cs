@@ -15,7 +15,7 @@ namespace TelveVo.Validation
 		/// </summary>
 		static private ErrorProvider _errorProvider = new ErrorProvider( );
 		private string				 _errorMessage  = "";
-		private Icon				 _icon			= new Icon( typeof( ErrorProvider ), "Error.ico" );
+		private Icon				 _icon			= _errorProvider.Icon;
 		private Control              _controlToValidate;
 		private bool				 _isValid;
 
