@@ -73,7 +73,7 @@ namespace Reporting.Tests
             reporting.DeleteReportItem("ReportBom1");
             Assert.Null(reporting.GetReportItem("ReportBom1"));
             Assert.Equal(3, list.Count);
-            Assert.False(bom.GetTable().DataSet != null);
+            Assert.Null(bom.GetTable().DataSet);
             Assert.Null(reporting.GetReportItem("missing"));
         }
 
@@ -103,8 +103,8 @@ namespace Reporting.Tests
 
             // After ClearAll the host adds new columns; their type codes are the new ones.
             item.ClearAll();
-            Assert.Equal(0, table.Columns.Count);
-            Assert.Equal(0, table.Rows.Count);
+            Assert.Empty(table.Columns);
+            Assert.Empty(table.Rows);
             item.AddColumn("Relative", 6);
             item.AddDataRow(new object[] { 5.0 });
             Assert.Equal(Start.AddSeconds(5), table.Rows[0][0]);
