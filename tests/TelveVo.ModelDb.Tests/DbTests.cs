@@ -88,6 +88,7 @@ namespace TelveVo.ModelDb.Tests
 			Assert.True(db.IsInitialized);
 			Assert.True(db.ValidConnectionString);
 			Assert.True(File.Exists(Path.Combine(f.DataFolder, "modeldb.sdf")));
+			Assert.True(Directory.Exists(Path.Combine(f.Root, "registry", "LocalMachine")));
 			using (Db second = new Db(ModelDbFixture.Version))
 			{
 				Assert.True(second.IsInitialized);
