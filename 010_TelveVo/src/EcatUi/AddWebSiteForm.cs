@@ -161,6 +161,7 @@ namespace TelveVo.EcatUi
         new CustomValidator.ValidatingEventHandler(nameValidator_Validating);
       nameValidator.AddValidator(nameConflictValidator);
       urlValidator = new CustomValidator();
+      urlValidator.ControlToValidate = tbxUrl;
       urlValidator.ErrorMessage = EcatUc.ErrorUrlInvalid;
       urlValidator.Validating +=
         new CustomValidator.ValidatingEventHandler(urlValidator_Validating);

@@ -1165,7 +1165,12 @@ namespace TelveVo.EcatUi
 
                 Visible = false;
 
-                Items.Clear ();
+                // A virtual list takes its items from the array through VirtualListSize below;
+                // Items.Clear () throws in virtual mode on Mono.
+                if ( !VirtualMode )
+                {
+                    Items.Clear ();
+                }
 
                 // The headers are kept when every visible column name already exists, so a user's
                 // widths and order survive repeated searches.
