@@ -1385,7 +1385,7 @@ namespace TelveVo.EcatUi
                         {
                             try
                             {
-                                File.Delete(item.Url.Substring("file:///".Length));
+                                File.Delete(helpers.UrlToPath(item.Url));
                             }
                             catch (Exception fileError)
                             {
@@ -1939,7 +1939,7 @@ namespace TelveVo.EcatUi
                 CreateComponentPackageEventArgs eventArgs = new CreateComponentPackageEventArgs();
                 eventArgs.ComponentURIList = urls.ToArray();
                 eventArgs.TargetPathList = targets.ToArray();
-                eventArgs.TargetUri = "file:///" + targetFile.Replace("\\", "/");
+                eventArgs.TargetUri = helpers.PathToUrl(targetFile);
                 eventArgs.Succeeded = false;
                 try
                 {
@@ -1977,7 +1977,7 @@ namespace TelveVo.EcatUi
                 CreateComponentPackageEventArgs eventArgs = new CreateComponentPackageEventArgs();
                 eventArgs.ComponentURIList = urls.ToArray();
                 eventArgs.TargetPathList = targets.ToArray();
-                eventArgs.TargetUri = "file:///" + targetFile.Replace("\\", "/");
+                eventArgs.TargetUri = helpers.PathToUrl(targetFile);
                 eventArgs.Succeeded = false;
                 try
                 {
@@ -2037,7 +2037,7 @@ namespace TelveVo.EcatUi
                     CreateComponentPackageEventArgs eventArgs = new CreateComponentPackageEventArgs();
                     eventArgs.ComponentURIList = urls.ToArray();
                     eventArgs.TargetPathList = targets.ToArray();
-                    eventArgs.TargetUri = "file:///" + targetFile.Replace("\\", "/");
+                    eventArgs.TargetUri = helpers.PathToUrl(targetFile);
                     eventArgs.Succeeded = false;
                     try
                     {

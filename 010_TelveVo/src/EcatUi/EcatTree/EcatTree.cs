@@ -1917,7 +1917,11 @@ namespace TelveVo.EcatUi.EcatTree
 				        newModelList.StartPosition = FormStartPosition.CenterParent;
 				        if (newModelList.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 				        {
+                            // On Mono, clearing the nodes selects each next node in turn; the
+                            // action nodes among them must not open their dialogs.
+                            mouseClicked = false;
                             this.nodeModelLists.Populate();
+                            mouseClicked = true;
                             // The new list is selected by its name under the ModelLists root. On
                             // cancel, selection goes back to the root, so the action node does not
                             // stay selected.
