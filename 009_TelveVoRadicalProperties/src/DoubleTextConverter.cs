@@ -17,7 +17,13 @@ namespace TelveVo.Radical.Properties
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return double.Parse((string)value, culture);
+            double number;
+            // Text that is no number leaves the part as it was.
+            if (double.TryParse((string)value, NumberStyles.Float, culture, out number))
+            {
+                return number;
+            }
+            return Binding.DoNothing;
         }
     }
 }

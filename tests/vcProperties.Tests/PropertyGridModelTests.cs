@@ -113,6 +113,28 @@ namespace TelveVo.Radical.Properties.Tests
         }
 
         [Fact]
+        public void HostChangesFromAnotherThreadAreQueuedToTheDispatcher()
+        {
+            var list = new PropertyList();
+            list.createProperty("Count", 3);
+            var top = Show(list);
+            var count = (PropertyModel)top.Children[0];
+            var changed = new List<string>();
+            count.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            var host = new System.Threading.Thread(() => { list.setProperty("Count", 4); list.createProperty("Added", 1); });
+            host.Start();
+            host.Join();
+            Assert.Empty(changed);
+            var frame = new DispatcherFrame();
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new System.Action(() => frame.Continue = false));
+            Dispatcher.PushFrame(frame);
+
+            Assert.Contains("Value", changed);
+            Assert.Equal(new[] { "Count", "Added" }, RowNames(top));
+        }
+
+        [Fact]
         public void DeletingAPropertyRemovesItsOwnRow()
         {
             var list = new PropertyList() { CanCreateProperties = true };
