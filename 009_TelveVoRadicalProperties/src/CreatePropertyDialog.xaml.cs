@@ -15,5 +15,18 @@ namespace TelveVo.Radical.Properties
             // The layout comes from the matching XAML file.
             InitializeComponent();
         }
+
+        /// <summary>
+        /// The name typed for the new property.
+        /// </summary>
+        public string PropertyName
+        {
+            get { return nameBox.Text; }
+        }
+
+        private void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
     }
 }

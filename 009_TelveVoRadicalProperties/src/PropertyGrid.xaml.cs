@@ -188,6 +188,17 @@ namespace TelveVo.Radical.Properties
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
+            MenuItem item = (MenuItem)sender;
+            PropertyTypeModel type = (PropertyTypeModel)item.DataContext;
+            // Handled, so the parent type items that the click bubbles through create nothing.
+            e.Handled = true;
+            CreatePropertyDialog dialog = new CreatePropertyDialog();
+            dialog.Owner = Window.GetWindow(this);
+            if (dialog.ShowDialog() == true)
+            {
+                // The list reports the new property, and the tree adds its row from that.
+                type.PropertyList.createPropertyOfType(type.TypeString, dialog.PropertyName, null);
+            }
         }
 
         private void AddSchemeItem_Click(object sender, RoutedEventArgs e)
