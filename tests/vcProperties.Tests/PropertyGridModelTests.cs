@@ -113,6 +113,33 @@ namespace TelveVo.Radical.Properties.Tests
         }
 
         [Fact]
+        public void ButtonsTextsAndPicksWriteTheHost()
+        {
+            var list = new PropertyList();
+            list.createPropertyOfType("Button", "Reset", 0);
+            ((vcCOMgui.IvcGuiProperty)list.createPropertyOfType("String", "Script", "a")).SetHint("Subtype", "pythonScript");
+            list.createPropertyOfType("Ref<Property>", "Signal", "").setProperty("Domain", new object[,] { { "Robot::Out1", "" }, { "Robot::Out2", "" }, { "Conveyor::In", "" } });
+            var top = Show(list);
+            var button = (ButtonPropertyModel)top.Children[0];
+            var script = (StringPropertyModel)top.Children[1];
+            var signal = (PropertyDomainPropertyModel)top.Children[2];
+
+            button.Press();
+            Assert.Equal(1, list.getProperty("Reset"));
+
+            script.IsExpanded = true;
+            ((TextEditorModel)script.Children[0]).Text = "a\nb\nc";
+            Assert.Equal("a\nb\nc", list.getProperty("Script"));
+            Assert.Equal(string.Format(Properties.Resources.LongStringSummary, 3, 5), script.Summary);
+
+            Assert.Equal(3, signal.AllowedValues.Length);
+            signal.FilterValue = "Robot";
+            Assert.Equal(new object[] { "Robot::Out1", "Robot::Out2" }, signal.AllowedValues);
+            signal.SelectedValue = "Robot::Out2";
+            Assert.Equal("Robot::Out2", list.getProperty("Signal"));
+        }
+
+        [Fact]
         public void HostChangesFromAnotherThreadAreQueuedToTheDispatcher()
         {
             var list = new PropertyList();
