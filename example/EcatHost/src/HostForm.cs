@@ -17,10 +17,10 @@ namespace EcatHost
     /// </summary>
     public class HostForm : Form, EcatUserControlListener
     {
-        public const string AddToLayout = "Add to layout";
-        public const string RemoveFromLayout = "Remove from layout";
-        public const string ReplaceLayout = "Replace layout";
-        public const string NewList = "New list";
+        private const string AddToLayout = "Add to layout";
+        private const string RemoveFromLayout = "Remove from layout";
+        private const string ReplaceLayout = "Replace layout";
+        private const string NewList = "New list";
 
         private readonly ProductVersion version;
         private readonly EcatUserControl ecat = new EcatUserControl();
@@ -47,8 +47,6 @@ namespace EcatHost
             Shown += HostForm_Shown;
             FormClosed += delegate { watcher.ShutDown(); };
         }
-
-        public EcatUserControl Ecat { get { return ecat; } }
 
         /// <summary>
         /// The indexer starts first, so that the control finds it when the version is set.
