@@ -186,10 +186,13 @@ namespace TelveVo.WatcherLibrary.Tests
 			Start();
 			Assert.True(Wait(() => Array.IndexOf(((FileUpdateInterface)db).GetWatcherClients(), dead) < 0));
 
+			// The client lives in another AppDomain, as in another program; the domain is not unloaded,
+			// since Mono 6.8 can abort while unloading a domain that has used remoting.
 			AppDomain domain = AppDomain.CreateDomain("client", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
 			Client client = (Client)domain.CreateInstanceAndUnwrap(typeof(Client).Assembly.FullName, typeof(Client).FullName);
 			try
 			{
+				Assert.True(Wait(() => Remote(1).RequestWorkingState() == WatcherWorkingState.Idle));
 				Assert.Equal("state Idle", client.Register(Consts.GetWatcherServerUrl(db, 2)));
 				Remote(3).PathConfigurationChanged();
 				Assert.True(Wait(() => client.Log().Contains("refresh")));
@@ -199,7 +202,6 @@ namespace TelveVo.WatcherLibrary.Tests
 			finally
 			{
 				client.Close();
-				AppDomain.Unload(domain);
 			}
 		}
 
