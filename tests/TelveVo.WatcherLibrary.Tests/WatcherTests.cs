@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.IO.Compression;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
@@ -58,7 +59,7 @@ namespace TelveVo.WatcherLibrary.Tests
 			models = Directory.CreateDirectory(Path.Combine(temp, version.InternalVersion, "models")).FullName;
 			db = new Db(version);
 			Assert.True(db.IsInitialized, "init");
-			pathId = Paths.AddLocalPath("models " + version.InternalVersion, models, "*.txt", 0);
+			pathId = Paths.AddLocalPath("models " + version.InternalVersion, models, "*.txt;*.vcm", 0);
 			Assert.True(pathId > 0, "path " + pathId);
 		}
 
@@ -196,8 +197,13 @@ namespace TelveVo.WatcherLibrary.Tests
 				Assert.Equal("state Idle", client.Register(Consts.GetWatcherServerUrl(db, 2)));
 				Remote(3).PathConfigurationChanged();
 				Assert.True(Wait(() => client.Log().Contains("refresh")));
-				Model("clientalpha.txt");
-				Assert.True(Wait(() => client.Log().Contains("inform ProcessingFiles") && client.Log().EndsWith("inform Idle")));
+				// A component with an attribute that the database lacks: the new column is told as well.
+				using (ZipArchive zip = ZipFile.Open(Path.Combine(models, "clientalpha.vcm"), ZipArchiveMode.Create))
+				using (StreamWriter w = new StreamWriter(zip.CreateEntry("component.dat").Open()))
+				{
+					w.Write("name \"clientalpha\"\nvcid \"client-alpha-1\"\nrevision \"1\"\nclientcolour \"red\"\n");
+				}
+				Assert.True(Wait(() => client.Log().Contains("inform ProcessingFiles,") && client.Log().Contains("attributes") && client.Log().EndsWith("inform Idle")));
 			}
 			finally
 			{
