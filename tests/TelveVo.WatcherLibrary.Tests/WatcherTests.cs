@@ -216,7 +216,7 @@ namespace TelveVo.WatcherLibrary.Tests
 		{
 			string path = Model("hintalpha.txt");
 			Start();
-			Assert.True(Wait(() => Found("hintalpha")));
+			Assert.True(Wait(() => Found("hintalpha") && Remote(1).RequestWorkingState() == WatcherWorkingState.Idle));
 			DateTime date = ChangeUnseen(path);
 			Assert.False(Wait(() => Indexed(path) == date, 1500));
 
@@ -229,7 +229,7 @@ namespace TelveVo.WatcherLibrary.Tests
 		{
 			string path = Model("scanalpha.txt");
 			Start();
-			Assert.True(Wait(() => Found("scanalpha")));
+			Assert.True(Wait(() => Found("scanalpha") && Remote(1).RequestWorkingState() == WatcherWorkingState.Idle));
 			DateTime date = ChangeUnseen(path);
 			Assert.True(Remote(1).ScanFileSystem(false, false));
 			Assert.True(Wait(() => Indexed(path) == date));
