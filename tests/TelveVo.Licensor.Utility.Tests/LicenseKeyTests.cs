@@ -62,10 +62,10 @@ namespace TelveVo.Licensor.Utility.Tests
         }
 
         [Fact]
-        public void ProductTagsPickWordInitialsFirst()
+        public void ProductTagsPickWordInitialsThenTheEarliestLetters()
         {
-            Assert.Equal("VC", LicenseKey.MakeProductTag("Visual Components", 2));
-            Assert.Equal("VC0", LicenseKey.MakeProductTag("Visual Components", 3));
+            Assert.Equal("MC", LicenseKey.MakeProductTag("Model Catalogue", 2));
+            Assert.Equal("MCA", LicenseKey.MakeProductTag("Model Catalogue", 3));
             Assert.Equal("VC00", LicenseKey.MakeProductTag("V C", 4));
         }
     }
