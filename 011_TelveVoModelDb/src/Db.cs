@@ -2877,7 +2877,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             {
                 sql += " AND m.type = @type ";
             }
-            if (categoryId != CategoryId.FirstInvalidCategoryId)
+            if ((int)categoryId > 0 && categoryId != CategoryId.FirstInvalidCategoryId)
             {
                 sql += " AND m.categoryId = @categoryId ";
             }

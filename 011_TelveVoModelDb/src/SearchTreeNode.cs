@@ -213,11 +213,18 @@ namespace TelveVo.ModelDb
                     string value = split[1];
                     if (fields.ContainsKey(field))
                     {
+                        // A field of several columns matches when any of them is like the value.
+                        nestedSearch.Append("(");
                         for (int i = 1; i < fields[field].Count; i++)
                         {
                             string converse = fields[field][i];
+                            if (i > 1)
+                            {
+                                nestedSearch.Append(" or ");
+                            }
                             nestedSearch.Append(converse + " like '" + value.Replace("'", "''") + "' ");
                         }
+                        nestedSearch.Append(")");
                     }
                     else
                     {

@@ -26,7 +26,8 @@ namespace System.Data.SqlServerCe
 
 		/// <summary>
 		/// Data Source names the database file (backslashes work on any OS); Default Lock Timeout
-		/// (ms) becomes SQLite's busy timeout. The other SQL CE keys have no SQLite counterpart.
+		/// (ms) becomes SQLite's busy timeout. The other SQL CE keys have no SQLite counterpart. A
+		/// missing file is refused, as SQL CE does, not created.
 		/// </summary>
 		public override string ConnectionString
 		{
@@ -46,7 +47,7 @@ namespace System.Data.SqlServerCe
 			ce.TryGetValue("Data Source", out source);
 			string file = Convert.ToString(source, CultureInfo.InvariantCulture).Replace('\\', Path.DirectorySeparatorChar);
 			int seconds = ce.TryGetValue("Default Lock Timeout", out timeout) ? Math.Max(1, Convert.ToInt32(timeout, CultureInfo.InvariantCulture) / 1000) : 5;
-			return "Data Source=" + file + ";Version=3;Default Timeout=" + seconds;
+			return "Data Source=" + file + ";Version=3;FailIfMissing=True;Default Timeout=" + seconds;
 		}
 
 		public override string Database { get { return ""; } }

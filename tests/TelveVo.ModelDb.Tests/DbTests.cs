@@ -98,6 +98,26 @@ namespace TelveVo.ModelDb.Tests
 		}
 
 		[Fact]
+		public void StartWithoutTheTemplateLeavesNoDatabaseBehind()
+		{
+			ProductVersion version = new ProductVersion(9, 412, 0, "2099", "TelveVoModelDbTests", "English", "unassigned");
+			string key = @"HKEY_LOCAL_MACHINE\Software\TelveVo\9.412";
+			string data = Path.Combine(Path.GetDirectoryName(f.DataFolder), "9.412");
+			Registry.SetValue(key, "VcIndexerDir", f.NewFolder("notemplate"));
+			using (Db missing = new Db(version))
+			{
+				Assert.False(missing.IsInitialized);
+			}
+			Assert.False(File.Exists(Path.Combine(data, "modeldb.sdf")));
+			Registry.SetValue(key, "VcIndexerDir", Path.GetDirectoryName(new Uri(typeof(Db).Assembly.CodeBase).LocalPath));
+			using (Db right = new Db(version))
+			{
+				Assert.True(right.IsInitialized);
+			}
+			Directory.Delete(data, true);
+		}
+
+		[Fact]
 		public void WatcherUrlChannelAndObjectNamesFollowTheProductVersion()
 		{
 			Assert.Equal("ipc://VcWatcherServerChannel_9_411/vcWatcherServer_9_411", Consts.GetWatcherServerUrl(db, 0));
@@ -163,6 +183,20 @@ namespace TelveVo.ModelDb.Tests
 			Assert.Equal(FileProcessing.Removed, Files.FileTouched(pathId, Path.Combine(dir, "notes.txt")));
 			Assert.Equal(FileProcessing.NoProcessing, Files.FileTouched(pathId, Path.Combine(dir, "notes.txt")));
 			Assert.Equal(FileProcessing.Updated, Files.FileTouched(pathId, Path.Combine(dir, robot)));
+		}
+
+		[Fact]
+		public void SearchByAFieldOfSeveralColumns()
+		{
+			IndexedPath("category", Vcm("category", "belt.vcm", Dat("Belt", "vcid-belt", 1, "Conveyor", false, "category \"Belts\"\n"), null));
+			Assert.Equal("belt.vcm", Search("category=belts").Rows.Cast<DataRow>().Single()["File Name_0_"]);
+		}
+
+		[Fact]
+		public void TheAttributeEditorGetsTheValuesOfAllCategories()
+		{
+			IndexedPath("editor", Vcm("editor", "e.vcm", Dat("Edited", "vcid-edit", 1, "Fixture", false, "surface \"Rough\"\n"), null));
+			Assert.Equal(new[] { "Rough" }, Column(db.GetAttributeValues(db.GetAttributeId("surface"), null, 0), "name"));
 		}
 
 		[Fact]
