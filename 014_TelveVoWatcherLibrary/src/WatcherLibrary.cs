@@ -849,7 +849,12 @@ namespace TelveVo.WatcherLibrary {
     private void watcher_Created(object sender, FileSystemEventArgs e) {
       try {
         IdFileSystemWatcher watcher = sender as IdFileSystemWatcher;
-        if (watcher.IncludesFile(e.FullPath)) {
+        if (Directory.Exists(e.FullPath)) {
+          // A directory moved or copied in raises one event: its files are added one by one.
+          foreach (string src in helpers.GetFiles(e.FullPath, true, watcher.SearchPatterns)) {
+            watcher_Created(sender, new FileSystemEventArgs(WatcherChangeTypes.Created, Path.GetDirectoryName(src), Path.GetFileName(src)));
+          }
+        } else if (watcher.IncludesFile(e.FullPath)) {
           lock(filesTouched) {
             filesTouched[e.FullPath] = new FileTouch(e.FullPath, watcher.Id, Environment.TickCount, e.ChangeType);
             Monitor.PulseAll(filesTouched);

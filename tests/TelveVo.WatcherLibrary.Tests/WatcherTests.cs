@@ -180,6 +180,17 @@ namespace TelveVo.WatcherLibrary.Tests
 		}
 
 		[Fact]
+		public void FolderMovedInIsIndexed()
+		{
+			Start();
+			Assert.True(Wait(() => Remote(1).RequestWorkingState() == WatcherWorkingState.Idle));
+			string inner = Directory.CreateDirectory(Path.Combine(temp, version.InternalVersion, "outside", "inner")).FullName;
+			Model("movedalpha.txt", inner);
+			Directory.Move(Path.GetDirectoryName(inner), Path.Combine(models, "moved"));
+			Assert.True(Wait(() => Found("movedalpha")));
+		}
+
+		[Fact]
 		public void ClientsGetStateAndRefreshAndDeadOnesAreDropped()
 		{
 			string dead = "ipc://deadclient_" + Guid.NewGuid().ToString("N") + "/client";
