@@ -61,11 +61,17 @@ namespace TelveVo.Radical.Properties
             set
             {
                 ignore = true;
-                this.property.Value = value;
-                // Notifies directly, since the callback that follows is ignored while the flag is
-                // set.
-                OnValueChanged();
-                ignore = false;
+                try
+                {
+                    this.property.Value = value;
+                    // Notifies directly, since the callback that follows is ignored while the flag is
+                    // set.
+                    OnValueChanged();
+                }
+                finally
+                {
+                    ignore = false;
+                }
             }
         }
 
@@ -75,11 +81,17 @@ namespace TelveVo.Radical.Properties
             set
             {
                 ignore = true;
-                // The write goes through Value, not ExtendedValue; only reading uses the extended
-                // form.
-                this.property.Value = value;
-                OnValueChanged();
-                ignore = false;
+                try
+                {
+                    // The write goes through Value, not ExtendedValue; only reading uses the extended
+                    // form.
+                    this.property.Value = value;
+                    OnValueChanged();
+                }
+                finally
+                {
+                    ignore = false;
+                }
             }
         }
 

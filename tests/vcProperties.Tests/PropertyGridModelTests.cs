@@ -113,6 +113,19 @@ namespace TelveVo.Radical.Properties.Tests
         }
 
         [Fact]
+        public void ARefusedEditLeavesTheRowFollowingTheHost()
+        {
+            var list = new PropertyList();
+            list.createProperty("Count", 3);
+            var count = (PropertyModel)Show(list).Children[0];
+            Assert.ThrowsAny<System.Exception>(() => count.Value = "abc");
+            var changed = new List<string>();
+            count.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            list.setProperty("Count", 7);
+            Assert.Contains("Value", changed);
+        }
+
+        [Fact]
         public void ButtonsTextsAndPicksWriteTheHost()
         {
             var list = new PropertyList();
