@@ -9,6 +9,12 @@ namespace TelveVo.Radical.Properties
 
         public abstract string StringValue { get; }
 
+        protected override void OnValueChanged()
+        {
+            base.OnValueChanged();
+            OnPropertyChanged("StringValue");
+        }
+
         /// <summary>
         /// Called on first expansion; the Dummy child has been removed before it runs.
         /// </summary>

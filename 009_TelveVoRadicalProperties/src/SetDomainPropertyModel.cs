@@ -13,6 +13,12 @@ namespace TelveVo.Radical.Properties
         /// </summary>
         public abstract object[] AllowedValues { get; }
 
+        protected override void OnValueChanged()
+        {
+            base.OnValueChanged();
+            OnPropertyChanged("SelectedValue");
+        }
+
         protected SetDomainPropertyModel(PropertyTreeViewModel parent, vcCOM.IvcProperty property)
             : base(parent, property)
         {

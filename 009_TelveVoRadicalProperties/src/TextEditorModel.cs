@@ -18,6 +18,8 @@ namespace TelveVo.Radical.Properties
 			set { this.Owner.Value = value; }
 		}
 
+		public bool IsReadOnly { get { return this.Owner.IsReadOnly; } }
+
 		/// <summary>
 		/// Initializes a new instance of the <see cref="TextEditorModel"/>.
 		/// </summary>

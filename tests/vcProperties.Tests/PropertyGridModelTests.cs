@@ -126,6 +126,22 @@ namespace TelveVo.Radical.Properties.Tests
         }
 
         [Fact]
+        public void VectorSummaryAndChoiceAnnounceHostChanges()
+        {
+            var list = new PropertyList();
+            list.createPropertyOfType("Vector", "Position", new double[4]);
+            list.createPropertyOfType("Enumeration<Integer>", "Mode", 1).setProperty("Domain", new object[,] { { 1, "Slow" }, { 2, "Fast" } });
+            var top = Show(list);
+            var changed = new List<string>();
+            top.Children[0].PropertyChanged += (s, e) => changed.Add("Position." + e.PropertyName);
+            top.Children[1].PropertyChanged += (s, e) => changed.Add("Mode." + e.PropertyName);
+            list.setProperty("Position", new double[] { 1, 2, 3, 1 });
+            list.setProperty("Mode", 2);
+            Assert.Contains("Position.StringValue", changed);
+            Assert.Contains("Mode.SelectedValue", changed);
+        }
+
+        [Fact]
         public void ButtonsTextsAndPicksWriteTheHost()
         {
             var list = new PropertyList();
