@@ -142,6 +142,13 @@ namespace TelveVo.Radical.Properties.Tests
         }
 
         [Fact]
+        public void NewPropertyOffersTheTypesTheListCreates()
+        {
+            var add = (AddPropertyModel)Show(new PropertyList() { CanCreateProperties = true }).Children[0];
+            Assert.Equal(new[] { "Integer", "Real", "Boolean", "String", "Vector", "PropertyList" }, add.Types.Select(t => t.TypeString));
+        }
+
+        [Fact]
         public void ButtonsTextsAndPicksWriteTheHost()
         {
             var list = new PropertyList();

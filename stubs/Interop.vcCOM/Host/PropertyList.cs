@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace vcCOM.Host
 {
-	public class PropertyList : IvcPropertyList2, IvcEventPropertyList
+	public class PropertyList : IvcPropertyList2, IvcEventPropertyList, vcCOMcreate.IvcPropertyListCapabilities
 	{
 		private List<Property> properties = new List<Property>();
 		private List<IvcPropertyListListener> listeners = new List<IvcPropertyListListener>();
@@ -64,6 +64,14 @@ namespace vcCOM.Host
 			else if (Value is IvcPropertyList2)
 				type = "PropertyList";
 			createPropertyOfType(type, Name, Value);
+		}
+
+		/// <summary>
+		/// The types createProperty makes, none with parameters.
+		/// </summary>
+		public object CreatablePropertyTypes
+		{
+			get { return new[] { "Integer", "Real", "Boolean", "String", "Vector", "PropertyList" }.Select(t => (object)new PropertyType(t)).ToArray(); }
 		}
 
 		/// <summary>
@@ -148,6 +156,15 @@ namespace vcCOM.Host
 			if (property == null)
 				throw new COMException("No such property: " + name);
 			return property;
+		}
+
+		private class PropertyType : vcCOMcreate.IvcPropertyType
+		{
+			public PropertyType(string name) { Name = name; }
+			public string Name { get; private set; }
+			public int ParameterCount { get { return 0; } }
+			public object GetParameterTypes(int Index) { return new object[0]; }
+			public string GetTypeString(object Parameters) { return Name; }
 		}
 	}
 }
