@@ -55,6 +55,8 @@ namespace Reporting
             InitReportForm(report, PropertyGrid);
             this.Title = "BOM \"" + name + "\"";
             DataGrid.DataSource = Report.GetTable();
+            if (visible)
+                SetVisibility(true);
         }
 
         void InitReportForm(TelveVo.Radical.Reports.ReportItem report, TelveVo.Radical.Properties.PropertyGrid grid)

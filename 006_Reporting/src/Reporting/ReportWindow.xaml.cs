@@ -116,6 +116,8 @@ namespace Reporting
             IvcPropertyList2 categoryProps = Report.GetCategoryProperty("Chart");
             int type = (int)categoryProps.getProperty("ChartType");
             UpdateGanttOptionStatus(type);
+            if (visible)
+                SetVisibility(true);
         }
 
         /// <summary>
