@@ -132,6 +132,7 @@ namespace TelveVo.Licensor
             // worker drain the queue at a time. A worker that finds the queue already empty simply
             // exits.
             Request request = null;
+            bool normalExit = false;
 
             // Grab culture information and set up appropriate environment.
             I18n i18n = (I18n)state;
@@ -163,17 +164,22 @@ namespace TelveVo.Licensor
                     // QueueRequest.
                     request.Execute();
                 }
+                normalExit = true;
             }
             finally
             {
                 // If a serious error, flush the queue.
-                while (requestQueue.Count > 0)
+                lock (queueLock)
                 {
-                    // This code is reached only after an exception escapes Execute, because a
-                    // normal exit leaves the queue empty. Every remaining request is failed so
-                    // that threads waiting on it do not block forever.
-                    request = requestQueue.Dequeue();
-                    request.SetError(new Exception());
+                    while (!normalExit && requestQueue.Count > 0)
+                    {
+                        // This code is reached only after an exception escapes Execute. After a
+                        // normal exit, requests queued since the loop ended are left to their own
+                        // work item. Every remaining request is failed so that threads waiting on
+                        // it do not block forever.
+                        request = requestQueue.Dequeue();
+                        request.SetError(new Exception());
+                    }
                 }
 
                 // Release thread execution lock.

@@ -173,6 +173,29 @@ namespace TelveVo.Licensor.Tests
 		}
 
 		[Fact]
+		public void BackToBackRequestsOnSeveralThreadsAreAllRefused()
+		{
+			Exception failed = null;
+			var threads = new Thread[3];
+			for (int t = 0; t < threads.Length; ++t)
+			{
+				threads[t] = new Thread(() =>
+				{
+					try
+					{
+						for (int i = 0; i < 60000 && failed == null; ++i)
+							Assert.Throws<InvalidLicenseException>(() => licensor.RequestLicense("Feature", "1.0"));
+					}
+					catch (Exception e) { failed = e; }
+				}) { IsBackground = true };
+				threads[t].Start();
+			}
+			foreach (Thread thread in threads)
+				Assert.True(thread.Join(60000));
+			Assert.Null(failed);
+		}
+
+		[Fact]
 		public void WaitForRequestRethrowsWhenTheRequestHasAlreadyCompleted()
 		{
 			RequestLicenseRequest request = new RequestLicenseRequest("Feature", "1.0");
