@@ -245,6 +245,7 @@ namespace TelveVo.Licensor.Utility
 
             // Generate the system part of the key
             number = 0;
+            randomCount = 0;
             K30.Checksum sum = new K30.Checksum();
             foreach (char specifier in template)
             {

@@ -62,6 +62,14 @@ namespace TelveVo.Licensor.Utility.Tests
         }
 
         [Fact]
+        public void GeneratedKeysFromOneTemplateAndSeedDifferInTheRandomPart()
+        {
+            var keys = Enumerable.Range(0, 20).Select(i => LicenseKey.GenerateKey("TV-nnnnn-xxxxx-c", 7)).ToList();
+            Assert.True(keys.Distinct().Count() > 1);
+            Assert.All(keys, key => Assert.Equal(keys[0].Substring(0, 9), key.Substring(0, 9)));
+        }
+
+        [Fact]
         public void ProductTagsPickWordInitialsThenTheEarliestLetters()
         {
             Assert.Equal("MC", LicenseKey.MakeProductTag("Model Catalogue", 2));
