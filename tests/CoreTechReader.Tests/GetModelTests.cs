@@ -77,11 +77,11 @@ end
 		}
 
 		/// <summary>Starts behind the licence check, as AskFile does once a licence is granted.</summary>
-		private string Import(int collapsed)
+		private string Import(int collapsed, string code = "0ctr_step")
 		{
 			ReaderCT reader = new ReaderCT();
 			typeof(ReaderCT).GetField("vcApp", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(reader, app);
-			return reader.OpenFile(Write("Robot.stp", Model), collapsed, "0ctr_step");
+			return reader.OpenFile(Write("Robot.stp", Model), collapsed, code);
 		}
 
 		private static Feature Child(Feature parent, string name)
@@ -147,6 +147,13 @@ end
 			CompactLineSet path = (CompactLineSet)((GeometryFeature)Child(root, "Path")).Container.Primitives.Single();
 			Assert.Equal(new double[] { 0, 0, 0, 1, 1, 1 }, path.Lines.Single());
 			Assert.Equal(3, app.Materials.Count);
+		}
+
+		[Fact]
+		public void VdaImportPadsItsSevenCharacterCode()
+		{
+			Assert.Equal("1No license for geometry file format: ctr_vda", new CoreTechObject().getModel(app, Write("Robot.vda", Model), "file:///schemas/", 0, 0.1));
+			Assert.Equal("0ctr_vdaX1", Import(0, "0ctr_vda"));
 		}
 
 		[Fact]

@@ -196,7 +196,7 @@ namespace CoreReader.Classes
                 }
 
                 IvcComponent vcComponent = vcApp.createComponent(str_name);
-                if (featurefile.Length == 7)
+                if (featurefile.Length == 8)
                     featurefile += "X";
                 featurefile += vcComponent.getProperty("SessionID").ToString();
 
