@@ -103,6 +103,10 @@ namespace TelveVo.ModelDb.Tests
 			ProductVersion version = new ProductVersion(9, 412, 0, "2099", "TelveVoModelDbTests", "English", "unassigned");
 			string key = @"HKEY_LOCAL_MACHINE\Software\TelveVo\9.412";
 			string data = Path.Combine(Path.GetDirectoryName(f.DataFolder), "9.412");
+			if (Directory.Exists(data))
+			{
+				Directory.Delete(data, true);
+			}
 			Registry.SetValue(key, "VcIndexerDir", f.NewFolder("notemplate"));
 			using (Db missing = new Db(version))
 			{
