@@ -132,7 +132,6 @@ namespace TelveVo.Licensor
             // worker drain the queue at a time. A worker that finds the queue already empty simply
             // exits.
             Request request = null;
-            bool normalExit = false;
 
             // Grab culture information and set up appropriate environment.
             I18n i18n = (I18n)state;
@@ -164,14 +163,13 @@ namespace TelveVo.Licensor
                     // QueueRequest.
                     request.Execute();
                 }
-                normalExit = true;
             }
-            finally
+            catch
             {
                 // If a serious error, flush the queue.
                 lock (queueLock)
                 {
-                    while (!normalExit && requestQueue.Count > 0)
+                    while (requestQueue.Count > 0)
                     {
                         // This code is reached only after an exception escapes Execute. After a
                         // normal exit, requests queued since the loop ended are left to their own
@@ -181,7 +179,10 @@ namespace TelveVo.Licensor
                         request.SetError(new Exception());
                     }
                 }
-
+                throw;
+            }
+            finally
+            {
                 // Release thread execution lock.
                 Monitor.Exit(executionLock);
             }
