@@ -26,7 +26,7 @@ namespace Syncfusion.Windows.Forms.Chart
     public enum ChartAxisRangeType { Auto, Set }
     public enum ChartValueType { Double, DateTime, Category, Logarithmic, Custom }
     public enum ChartLabelIntersectAction { None, Rotate, MultipleRows, Wrap }
-    public enum ChartSeriesType { Line, Column, Bar, Pie, Gantt }
+    public enum ChartSeriesType { Line, Column, Bar, Pie, Gantt, StackingColumn }
     public enum ChartPieType { None, OutSideRound, InSideRound, Bevel, Round }
     public enum ChartPieFillMode { AllPie, EveryPie }
     public enum ChartCustomPointType { ChartCoordinates, Pixel, Percent, PointFollow }

@@ -73,7 +73,7 @@ namespace Reporting
                     DataColumn dc = DT.Columns[i];
                     ChartSeries Series = NewSeries();
 
-                    Series.Type = ChartSeriesType.Column;
+                    Series.Type = stacked ? ChartSeriesType.StackingColumn : ChartSeriesType.Column;
                     ChartDataBindModel DataModel = null;
                     // Each series binds to the table by name within its DataSet, so DT must belong
                     // to a DataSet.
@@ -104,7 +104,7 @@ namespace Reporting
                     DataColumn dc = DT.Columns[i];
                     ChartSeries Series = NewSeries();
 
-                    Series.Type = ChartSeriesType.Column;
+                    Series.Type = stacked ? ChartSeriesType.StackingColumn : ChartSeriesType.Column;
                     ChartDataBindModel DataModel = null;
                     DataModel = new ChartDataBindModel(DT.DataSet, DT.TableName);
                     DataModel.XName = DT.Columns[0].ColumnName;
@@ -140,6 +140,7 @@ namespace Reporting
             {
                 foreach (ChartSeries Series in ChartDisplay.Series)
                 {
+                    Series.Type = (bool)value ? ChartSeriesType.StackingColumn : ChartSeriesType.Column;
                 }
             }
         }
