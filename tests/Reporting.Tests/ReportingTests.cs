@@ -230,6 +230,7 @@ namespace Reporting.Tests
             Configure(item, "Time", 5, "Count", 1, "Speed", 2, "Name", 4, "Ok", 3);
             item.AddDataRow(new object[] { Start, 3, 1.5f, "a", true });
             item.AddDataRow(new object[] { Start.AddSeconds(1), 4, 2.5f, "b", false });
+            item.AddDataRow(new object[] { Start.AddSeconds(2), 5, 3.5f, "c;\"d\"", true });
             DataTable table = item.GetTable();
             string dir = Path.Combine(Path.GetTempPath(), "reporting-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -239,6 +240,7 @@ namespace Reporting.Tests
             string[] lines = File.ReadAllLines(path + ".csv");
             Assert.Equal("Time;Count;Speed;Name;Ok", lines[0]);
             Assert.Equal(Start.ToString() + ";3;" + 1.5f.ToString() + ";a;", lines[1]);
+            Assert.EndsWith(";\"c;\"\"d\"\"\";", lines[3]);
 
             Exporters.ExportSchema(table.DataSet, path);
             Exporters.ExportData(table.DataSet, path);

@@ -178,6 +178,8 @@ namespace Reporting
 					if (DT.Columns[j].DataType == typeof(string))
 					{
 						string val = (string)dr[j];
+						if (val.IndexOfAny(new char[] { ';', '"', '\n', '\r' }) >= 0)
+							val = "\"" + val.Replace("\"", "\"\"") + "\"";
 						strCommaSperatedValues += val;
 					}
 					   if (j < DT.Columns.Count - 1)
