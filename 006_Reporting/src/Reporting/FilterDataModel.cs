@@ -152,9 +152,9 @@ namespace Reporting
                 else
                 {
                     // Maps the index onto the tail. With 10 points and TopCount 4, index 0 reads
-                    // point 5 and index 3 reads point 8. Reads that fail are logged and give a
+                    // point 6 and index 3 reads point 9. Reads that fail are logged and give a
                     // zero point.
-                    index2 = Math.Max(0, xdata.Count - topCount + index - 1);
+                    index2 = Math.Max(0, xdata.Count - topCount) + index;
                 }
                 return (double[])ydata[index2];
 
@@ -176,7 +176,7 @@ namespace Reporting
                 }
                 else
                 {
-                    index2 = Math.Max(0, xdata.Count - topCount + index - 1);
+                    index2 = Math.Max(0, xdata.Count - topCount) + index;
                 }
                 return (double)xdata[index2];
             }
