@@ -17,6 +17,7 @@ namespace TelveVo.Radical.Properties
 		/// </summary>
 		private Dictionary<string, NameWrapper> properties = new Dictionary<string, NameWrapper>();
 		private List<vcCOM.IvcPropertyListListener> listeners = new List<vcCOM.IvcPropertyListListener>();
+		private List<Inclusion> inclusions = new List<Inclusion>();
 
 		private vcCOM.IvcPropertyList2 createList = null;
 		private string createPrefix = "";
@@ -29,6 +30,7 @@ namespace TelveVo.Radical.Properties
 		public void AddProperties(vcCOM.IvcPropertyList2 propertyList)
 		{
 			Inclusion include = new Inclusion(this, propertyList);
+			inclusions.Add(include);
 			int count = propertyList.PropertyCount;
 			for (int index = 0; index < count; index++)
 			{
@@ -44,6 +46,7 @@ namespace TelveVo.Radical.Properties
 		public void AddProperties(vcCOM.IvcPropertyList2 propertyList, string prefix)
 		{
 			Inclusion include = new Inclusion(this, propertyList, prefix);
+			inclusions.Add(include);
 			int count = propertyList.PropertyCount;
 			for (int index = 0; index < count; index++)
 			{
@@ -59,9 +62,10 @@ namespace TelveVo.Radical.Properties
 
 		public void Clear()
 		{
-			// The inclusions are captured before the wrappers are removed, because afterwards
-			// there are no values left to find them through.
-			Inclusion[] inclusions = properties.Values.Select(v => v.Source).Distinct().ToArray();
+			// The inclusions are taken from every source added, including those that supplied
+			// no properties.
+			Inclusion[] inclusions = this.inclusions.ToArray();
+			this.inclusions.Clear();
 			while (properties.Count > 0)
 				OnPropertyDeleted(null, properties.Keys.First());
 			// Sources are unhooked only after every wrapper is gone, so no late event can re-add a
@@ -220,7 +224,7 @@ namespace TelveVo.Radical.Properties
 
 		private void OnPropertyDeleted(Inclusion source, string name)
 		{
-			if (properties.ContainsKey(name))
+			if (properties.ContainsKey(name) && (source == null || properties[name].Source == source))
 			{
 				NameWrapper wrapper = properties[name];
 				// The wrapper stops listening to the underlying property before it is dropped, so

@@ -280,6 +280,20 @@ namespace TelveVo.Radical.Properties.Tests
             ((SimpleViewModel)top.Children[0]).Delete();
             Assert.Null(list.getPropertyObject("Motion::Speed"));
             Assert.Equal(new[] { "Accel" }, RowNames(top));
+
+            // A name two lists share stays while the list that supplied it keeps it.
+            var other = new PropertyList() { CanCreateProperties = true };
+            other.createProperty("Name", "cell");
+            general.AddProperties(other);
+            other.deleteProperty("Name");
+            Assert.Equal("robot", general.getProperty("Name"));
+
+            // A cleared tab no longer follows its lists, also one that gave it no property.
+            var tool = new CompositePropertyList();
+            tool.AddProperties(list, "Tool::");
+            tool.Clear();
+            list.createProperty("Tool::Grip", 1);
+            Assert.Equal(0, tool.PropertyCount);
         }
     }
 }
