@@ -69,12 +69,23 @@ namespace TelveVo.Radical.Properties
                 DependencyProperty.Register("AllowPropertyEdit", typeof(bool), typeof(PropertyGrid),
                         new PropertyMetadata((bool)true, PropertyListChanged));
         private TopLevelPropertyListModel topLevel = null;
+        private bool treeDroppedOnUnload = false;
 
         public IvcApplication2 Application = null;
 
         public PropertyGrid()
         {
             InitializeComponent();
+            Loaded += PropertyGrid_Loaded;
+        }
+
+        private void PropertyGrid_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (treeDroppedOnUnload && topLevel == null)
+            {
+                rebuildTree();
+            }
+            treeDroppedOnUnload = false;
         }
 
         public IvcPropertyList2 PropertyList
@@ -145,11 +156,12 @@ namespace TelveVo.Radical.Properties
 
         private void tvLabels_Unloaded(object sender, RoutedEventArgs e)
         {
-            // On unload the tree is detached and dropped; it is only rebuilt when one of those
-            // properties changes again.
+            // On unload the tree is detached and dropped; it is rebuilt when the control is loaded
+            // again or when one of those properties changes.
             if (topLevel != null)
             {
                 topLevel.DetachTree();
+                treeDroppedOnUnload = true;
             }
             topLevel = null;
         }
