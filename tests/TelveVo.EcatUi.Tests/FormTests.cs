@@ -117,10 +117,10 @@ namespace TelveVo.EcatUi.Tests
             DataObject data = DragDropHelper.GetModelDataObject("file:///m/arm.vcm", "Arm", new List<int> { 7, 8 }, new[] { "file:///m/arm.vcm", "file:///m/base.vcm" });
             Assert.Equal(new List<int> { 7, 8 }, data.GetData("VcSimModelIds"));
             Assert.Equal(new[] { "file:///m/arm.vcm", "file:///m/base.vcm" }, data.GetData("VcSimModelUrls"));
-            Assert.Equal("file:///m/arm.vcm\0", Encoding.Unicode.GetString(((MemoryStream)data.GetData("UniformResourceLocator")).ToArray()));
+            Assert.Equal("file:///m/arm.vcm\0", Encoding.Default.GetString(((MemoryStream)data.GetData("UniformResourceLocator")).ToArray()));
             byte[] descriptor = ((MemoryStream)data.GetData("FileGroupDescriptor")).ToArray();
-            Assert.Equal("Arm.url", Encoding.Unicode.GetString(descriptor, 76, 14));
-            Assert.Contains("URL=file:///m/arm.vcm", Encoding.Unicode.GetString(((MemoryStream)data.GetData("FileContents")).ToArray()));
+            Assert.Equal("Arm.url", Encoding.Default.GetString(descriptor, 76, 7));
+            Assert.Contains("URL=file:///m/arm.vcm", Encoding.Default.GetString(((MemoryStream)data.GetData("FileContents")).ToArray()));
 
             data = DragDropHelper.GetModelDataObject(null, null, new List<int> { 7 }, new[] { "file:///m/arm.vcm" });
             Assert.False(data.GetDataPresent("UniformResourceLocator"));

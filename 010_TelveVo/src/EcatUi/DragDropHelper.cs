@@ -52,9 +52,9 @@ namespace TelveVo.EcatUi
       //http://msdn.microsoft.com/library/default.asp?
       //url=/library/en-us/com/htm/clipboard_1akr.asp
       //Filename size is restricted to 260 bytes
-      Encoding encoding = Encoding.Unicode;
-      // Unicode doubles the byte count, so name plus ".url" must stay within 130 characters to fit
-      // the 260-byte file name field starting at offset 76.
+      Encoding encoding = Encoding.Default;
+      // The name is written in the ANSI code page, so name plus ".url" must encode to fewer than
+      // 260 bytes to fit the 260-byte file name field starting at offset 76.
       byte[] fileName = encoding.GetBytes(name + ".url");
       byte[] descriptor = new byte[336];
       fileName.CopyTo(descriptor, 76);
