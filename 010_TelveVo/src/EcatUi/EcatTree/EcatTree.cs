@@ -1231,6 +1231,8 @@ namespace TelveVo.EcatUi.EcatTree
                     // the named node is gone, nothing is selected by this call.
                     NodePath path = GetSelectedNodePath();
                     BeginUpdate();
+                    try
+                    {
         			flagUpdate = true;
         			// The loop covers every root in rootNodes, including roots currently hidden
         			// with SetNodeVisible.
@@ -1238,7 +1240,11 @@ namespace TelveVo.EcatUi.EcatTree
         			{
         				RefreshNode(node);
         			}
+                    }
+                    finally
+                    {
         			EndUpdate();
+                    }
         
         			SelectNode(path);
                 }
