@@ -127,6 +127,9 @@ namespace TelveVo.EcatUi.EcatTree
                 watcher.EnableRaisingEvents = false;
                 watcher.Dispose();
             }
+            timerUpdate.Stop();
+            timerUpdate.Tick -= new EventHandler(TimerEventProcessor);
+            timerUpdate.Dispose();
             base.Dispose();
         }
 
