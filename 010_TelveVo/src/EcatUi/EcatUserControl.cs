@@ -645,10 +645,17 @@ namespace TelveVo.EcatUi
         /// </summary>
         private Assembly appDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            string assemblyName = args.Name.Split(",".ToCharArray())[0] + ".dll";
-            string path = System.IO.Path.Combine(eCatPath, assemblyName);
-            Assembly result = Assembly.LoadFrom(path);
-            return result;
+            try
+            {
+                string assemblyName = args.Name.Split(",".ToCharArray())[0] + ".dll";
+                string path = System.IO.Path.Combine(eCatPath, assemblyName);
+                Assembly result = Assembly.LoadFrom(path);
+                return result;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         private void InitWatcher()
@@ -675,7 +682,10 @@ namespace TelveVo.EcatUi
                 }
                 catch (Exception exc)
                 {
-                    helpers.LogError("EcatUserControl.InitDb CreateInstance", exc);
+                    if (helpers != null)
+                    {
+                        helpers.LogError("EcatUserControl.InitDb CreateInstance", exc);
+                    }
                 }
                 if (db != null)
                 {
@@ -950,6 +960,7 @@ namespace TelveVo.EcatUi
                 }
                 e.Cancel = true;
                 webBrowser.Navigate(url);
+                return;
             }
             string fileName = e.Url.ToString().Trim().ToLower(CultureInfo.InvariantCulture);
             if (fileName.IndexOf('?') > 0)
@@ -1312,6 +1323,7 @@ namespace TelveVo.EcatUi
             }
 
             DeInitWatcher();
+            AppDomain.CurrentDomain.AssemblyResolve -= new System.ResolveEventHandler(appDomain_AssemblyResolve);
             // The base call raises HandleDestroyed, so EcatUserControl_HandleDestroyed runs after
             // the db is already disposed. That handler reads only the tree and the browser.
             base.OnHandleDestroyed(e);
