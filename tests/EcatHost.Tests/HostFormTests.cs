@@ -48,6 +48,10 @@ namespace EcatHost.Tests
                 Assert.True(Directory.Exists(Path.Combine(root, "registry", "LocalMachine", "software", "telvevo", "3.93")));
                 ui.Start();
                 Assert.True(shown.WaitOne(60000), "the window did not open");
+                // Halfway through typing "flux and gizmo" the filter can't be parsed and the search
+                // gives no table; the searches after it still run.
+                form.Invoke(new Action(delegate { TypeSearch(form, "flux and"); }));
+                Thread.Sleep(2000);
                 string found = null;
                 for (int i = 0; i < 60 && found == null; i++)
                 {

@@ -311,7 +311,7 @@ namespace TelveVo.EcatUi
                 if ( imageSequenceMap.ContainsKey ( item.Id ) )
                 {
                     // Remove the image from its old place in the image cache LRU sequence
-                    imageSequence.RemoveAt ( imageSequenceMap[item.Id] );
+                    imageSequence.Remove ( item.Id );
                 }
 
                 // Image is now the most recently used one, so update LRU sequence accordingly
@@ -619,10 +619,10 @@ namespace TelveVo.EcatUi
             lock ( modelListItemsArrayLock )
             {
                 SelectedIndices.Clear ();
-                // Slots left null by an early stop in UpdateListView would throw here.
+                // Slots left null by an early stop in UpdateListView are skipped.
                 foreach ( ModelListViewItem item in modelListItemsArray )
                 {
-                    if ( item.RealIndex >= 0 )
+                    if ( item != null && item.RealIndex >= 0 )
                     {
                         item.Selected = true;
                         SelectedIndices.Add ( item.RealIndex );
@@ -885,6 +885,10 @@ namespace TelveVo.EcatUi
                     needSearch = false;
                     continueSearching = true;
                 }
+                else
+                {
+                    searchQueued = false;
+                }
             }
 
             if ( localNextSearch != null )
@@ -894,39 +898,37 @@ namespace TelveVo.EcatUi
                     DataTable dt = null;
                     dt = GetModelDataTableBySearch ( localNextSearch );
 
-                    if ( dt != null )
+                    lock ( needSearchLock )
                     {
-                        lock ( needSearchLock )
+                        // A newer request arrived while this one ran, so its result is dropped
+                        // and the newest parameters are searched instead. nextSearch is left
+                        // set here, so a later check still sees it.
+                        if ( needSearch && nextSearch != null )
                         {
-                            // A newer request arrived while this one ran, so its result is dropped
-                            // and the newest parameters are searched instead. nextSearch is left
-                            // set here, so a later check still sees it.
-                            if ( needSearch && nextSearch != null )
-                            {
-                                localNextSearch = nextSearch;
-                                needSearch = false;
-                                continue;
-                            }
-
-                            // SearchCompleted touches controls and must run on the UI thread. It
-                            // is posted only when this is a pool thread and the handle still
-                            // exists; CancelSearch clears continueSearching so that a cancelled
-                            // search shows nothing.
-                            if ( continueSearching && IsHandleCreated && InvokeRequired )
-                            {
-                                SearchCompletedDelegate deleg = new SearchCompletedDelegate( SearchCompleted );
-                                object[] myarr = { dt };
-                                BeginInvoke( deleg, myarr );
-                            }
-
-                            // Clearing searchQueued under the lock lets the next QueueSearch start
-                            // a fresh worker. If it were cleared outside the lock, a request could
-                            // land between the check and the reset and never be picked up.
-                            searchQueued = false;
-                            continueSearching = false;
+                            localNextSearch = nextSearch;
+                            needSearch = false;
+                            continue;
                         }
-                        break;
+
+                        // SearchCompleted touches controls and must run on the UI thread. It
+                        // is posted only when this is a pool thread and the handle still
+                        // exists; CancelSearch clears continueSearching so that a cancelled
+                        // search shows nothing. A null result, from an invalid filter or a
+                        // database that is not initialized, is posted too.
+                        if ( continueSearching && IsHandleCreated && InvokeRequired )
+                        {
+                            SearchCompletedDelegate deleg = new SearchCompletedDelegate( SearchCompleted );
+                            object[] myarr = { dt };
+                            BeginInvoke( deleg, myarr );
+                        }
+
+                        // Clearing searchQueued under the lock lets the next QueueSearch start
+                        // a fresh worker. If it were cleared outside the lock, a request could
+                        // land between the check and the reset and never be picked up.
+                        searchQueued = false;
+                        continueSearching = false;
                     }
+                    break;
                 }
             }
         }
