@@ -71,7 +71,7 @@ namespace TelveVo.EcatUi {
         public ModelListViewItem(EcatUserControl ecatUc, DataRow dr, DataColumnCollection columns) {
             id = -1;
             this.dr = dr;
-            // Name is set while id is still -1, so every item gets the Name "-1"; the real id is
+            // Name starts as "-1" while id is still -1; it is set again once the real id is
             // assigned later.
             Name = id.ToString();
             this.ecatUc = ecatUc;
@@ -115,6 +115,7 @@ namespace TelveVo.EcatUi {
             // The row must contain these columns; a missing column or DBNull in _Id_0_ throws
             // here.
             id = (int)dr["_Id_0_"];
+            Name = id.ToString();
             categoryId = (CategoryId)(int)dr["_CategoryId_0_"];
             fileName = (dr["File Name_0_"] != DBNull.Value) ? (string)dr["File Name_0_"] : "";
 
