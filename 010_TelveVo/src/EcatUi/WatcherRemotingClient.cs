@@ -110,6 +110,7 @@ namespace TelveVo.EcatUi
 
             InitClient();
 
+            if (serverChannel == null) return;
             lock (this.db)
             {
                 db.AddWatcherClient(RemoteObjectUri);
