@@ -30,6 +30,9 @@ namespace TelveVo.Win32
         [DllImport("advapi32.dll", EntryPoint = "RegQueryValueExW", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern int RegQueryValueEx(IntPtr hKey, string lpValueName, int lpReserved, out uint lpType, StringBuilder lpData, ref uint lpcbData);
 
+        [DllImport("advapi32.dll", EntryPoint = "RegCloseKey")]
+        private static extern int RegCloseKey(IntPtr hKey);
+
 
         /// <summary>
         /// Read a value of a key in the Windows Registry.
@@ -85,11 +88,14 @@ namespace TelveVo.Win32
                 uint lpType;
                 var lpData = new StringBuilder(1024);
                 uint lpcbData = (uint)lpData.Capacity;
-                RegQueryValueEx(hresult, valueName, 0, out lpType, lpData, ref lpcbData);
-                retValue = lpData.ToString();
+                if (RegQueryValueEx(hresult, valueName, 0, out lpType, lpData, ref lpcbData) == 0)
+                {
+                    retValue = lpData.ToString();
+                }
+                RegCloseKey(hresult);
             }
 
-            // Returns the value of an empty string if the value doen't exist
+            // Returns the default value if the value doesn't exist
             return retValue;
         }
     }
