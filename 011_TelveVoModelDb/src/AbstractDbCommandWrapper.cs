@@ -55,7 +55,7 @@ namespace TelveVo.ModelDb
 			{
 				while (rd.Read())
 				{
-					retValues.Add((string)rd[columnName]);
+					retValues.Add(rd[columnName] == DBNull.Value ? null : (string)rd[columnName]);
 				}
 				rd.Close();
 			}
