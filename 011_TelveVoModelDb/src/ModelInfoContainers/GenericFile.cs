@@ -50,6 +50,7 @@ namespace TelveVo.ModelDb.ModelInfoContainers
         public GenericFile(string fileName, Helpers helpers) : base(helpers)
         {
             this.fileName = fileName;
+            this.url = helpers.PathToUrl(fileName);
             this.local = true;
             this.package = false;
         }// ctor
