@@ -73,7 +73,7 @@ namespace TelveVo.ModelDb
 				if (NumOfNewRowsInserted > 0) // really inserted
 				{
 					// Select @@identity
-					wrap = new SqlCeDbCommandWrapper("SELECT @@IDENTITY", cmd.Connection, null, helpers);
+					wrap = new SqlCeDbCommandWrapper("SELECT @@IDENTITY", cmd.Connection, cmd.Transaction, helpers);
 					object id = wrap.ExecuteScalar();
 					wrap.Dispose();
 					if (id != null)

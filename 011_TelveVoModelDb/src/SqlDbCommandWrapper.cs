@@ -31,9 +31,9 @@ namespace TelveVo.ModelDb {
 			try {
 				Int32 n = cmd.ExecuteNonQuery();
 				if( n > 0 ) {
-					// The follow-up query passes no transaction and runs on the same connection,
+					// The follow-up query joins this command's transaction and runs on the same connection,
 					// so it reads the last identity generated there.
-					wrapper = new SqlDbCommandWrapper( "SELECT @@IDENTITY", cmd.Connection, null, helpers );
+					wrapper = new SqlDbCommandWrapper( "SELECT @@IDENTITY", cmd.Connection, cmd.Transaction, helpers );
 					object identity = wrapper.ExecuteScalar();
 					wrapper.Dispose();
 					if( identity != null ) {
