@@ -45,7 +45,7 @@ namespace TelveVo.Win32
 
 		/// <summary>
 		/// Only "HKEY_LOCAL_MACHINE\" paths are accepted, matched case-insensitively; others throw.
-		/// defaultValue is returned only when the key cannot be opened.
+		/// defaultValue is returned when the key cannot be opened or the value cannot be read.
 		/// </summary>
 		public static string ReadKeyValue(string keyName, string valueName, string defaultValue, bool hive64)
 		{
@@ -93,9 +93,10 @@ namespace TelveVo.Win32
 				StringBuilder keyValue = new StringBuilder(1024);
 				uint keyValueLength = (uint)keyValue.Capacity;
 
-				RegQueryValueEx(subKeyHandle, valueName, 0, out keyType, keyValue, ref keyValueLength);
-
-				result = keyValue.ToString();
+				if (RegQueryValueEx(subKeyHandle, valueName, 0, out keyType, keyValue, ref keyValueLength) == 0)
+				{
+					result = keyValue.ToString();
+				}
 
 				RegCloseKey(subKeyHandle);
 			}
@@ -147,7 +148,7 @@ namespace TelveVo.Win32
 			keyHandle = RegOpenKeyEx(root, subKey, 0, subMask, out subKeyHandle);
 			if ( keyHandle == 0 )
 			{
-				keyHandle = RegSetValueEx(subKeyHandle, ref valueName, 0, REG_SZ, ref value, (value.Length+1)*2);
+				keyHandle = RegSetValueEx(subKeyHandle, ref valueName, 0, REG_SZ, ref value, value.Length+1);
 				
 				result = keyHandle == 0;
 
