@@ -153,6 +153,9 @@ namespace TelveVo.WatcherComServer
 					}
 					catch (Exception)
 					{
+						runCount--;
+						watcher = null;
+						throw;
 					}
 				}
 			} // this lock end
