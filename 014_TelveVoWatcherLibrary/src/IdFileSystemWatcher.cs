@@ -75,7 +75,7 @@ namespace TelveVo.WatcherLibrary
                 result = false;
                 foreach (string ext in listExtensions) {
                     // The first pattern that matches the path's ending decides the result.
-                    if (file.EndsWith(ext)) {
+                    if (file.EndsWith(ext, StringComparison.OrdinalIgnoreCase)) {
                         result = true;
                         break;
                     }
