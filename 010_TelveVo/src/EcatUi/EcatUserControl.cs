@@ -231,13 +231,13 @@ namespace TelveVo.EcatUi
             }
             if (settings.ContainsKey("Color1"))
             {
-                int a = -1;
+                int win32Color = -1;
                 try
                 {
                     // The setting is a Win32 color integer. A value that does not parse keeps the
                     // system Control color.
-                    a = System.Int32.Parse(settings["Color1"]);
-                    controlBackgroundColor = System.Drawing.ColorTranslator.FromWin32(a);
+                    win32Color = System.Int32.Parse(settings["Color1"]);
+                    controlBackgroundColor = System.Drawing.ColorTranslator.FromWin32(win32Color);
                 }
                 catch (Exception)
                 {
@@ -247,11 +247,11 @@ namespace TelveVo.EcatUi
             windowBackgroundColor = System.Drawing.SystemColors.Window;
             if (settings.ContainsKey("Color5"))
             {
-                int a = -1;
+                int win32Color = -1;
                 try
                 {
-                    a = System.Int32.Parse(settings["Color5"]);
-                    windowBackgroundColor = System.Drawing.ColorTranslator.FromWin32(a);
+                    win32Color = System.Int32.Parse(settings["Color5"]);
+                    windowBackgroundColor = System.Drawing.ColorTranslator.FromWin32(win32Color);
                 }
                 catch (Exception)
                 {
@@ -441,43 +441,43 @@ namespace TelveVo.EcatUi
         
         private void EcatUserControl_HandleDestroyed(object sender, System.EventArgs e)
         {
-            string p = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\eCatPaths.vc";
-            string m = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\eCatWebs.vc";
+            string pathsFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\eCatPaths.vc";
+            string websFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\eCatWebs.vc";
             if (ecatTree.HasNodeSelected())
             {
-                string prefixToRemove = string.Format(EcatUc.HeaderFilterFolder, ecatTree.CurrentRootNode.Text.ToString());
+                string rootNodeText = string.Format(EcatUc.HeaderFilterFolder, ecatTree.CurrentRootNode.Text);
                 // Drops the first 15 characters of the formatted header so that only the node text
                 // remains. Shorter results keep the raw node text instead.
-                if (prefixToRemove.Length >= 15)
+                if (rootNodeText.Length >= 15)
                 {
-                    prefixToRemove = prefixToRemove.Remove(0, 15);
+                    rootNodeText = rootNodeText.Remove(0, 15);
                 }//because of removing the ": " there is a need to test if node selected has more than ": "
-                else if (prefixToRemove.Length > 0)
+                else if (rootNodeText.Length > 0)
                 {
-                    prefixToRemove = ecatTree.CurrentRootNode.Text.ToString();
+                    rootNodeText = ecatTree.CurrentRootNode.Text;
                 }
-                string selectedNodeText = string.Format(EcatUc.HeaderFilterFolder, ecatTree.CurrentNode.Text.ToString());
+                string selectedNodeText = string.Format(EcatUc.HeaderFilterFolder, ecatTree.CurrentNode.Text);
                 if (selectedNodeText.Length >= 15)
                 {
                     selectedNodeText = selectedNodeText.Remove(0, 15);
                 }//because of removing the ": " there is a need to test if node selected has more than ": "
                 else if (selectedNodeText.Length > 0)
                 {
-                    selectedNodeText = ecatTree.CurrentNode.Text.ToString();
+                    selectedNodeText = ecatTree.CurrentNode.Text;
                 }
                 // When the selected node is the root itself, an empty second line tells
                 // EcatUserControl_Load to select the root rather than a subnode.
-                if(prefixToRemove.CompareTo(selectedNodeText) == 0)
+                if(rootNodeText.CompareTo(selectedNodeText) == 0)
                 {
                     selectedNodeText = "";
                 }
                 
-                TextWriter tw = new StreamWriter(p);
-                tw.WriteLine(prefixToRemove);
+                TextWriter tw = new StreamWriter(pathsFile);
+                tw.WriteLine(rootNodeText);
                 tw.WriteLine(selectedNodeText);                
                 tw.Close();
 
-                TextWriter tw2 = new StreamWriter(m);
+                TextWriter tw2 = new StreamWriter(websFile);
                 String tempValue;
                 // eCatWebs.vc holds two lines per site, the node text and then the URL; the reader
                 // depends on this pairing.
@@ -649,8 +649,7 @@ namespace TelveVo.EcatUi
             {
                 string assemblyName = args.Name.Split(",".ToCharArray())[0] + ".dll";
                 string path = System.IO.Path.Combine(eCatPath, assemblyName);
-                Assembly result = Assembly.LoadFrom(path);
-                return result;
+                return Assembly.LoadFrom(path);
             }
             catch (Exception)
             {
@@ -806,22 +805,21 @@ namespace TelveVo.EcatUi
         }
 
         /// <summary>
-        /// Left and right arrows (37, 39) move the caret by hand, clamped to the text bounds.
-        /// Arrows, Home, End (35, 36), Shift, Ctrl and Alt do not start a new search; all other
+        /// Left and right arrows move the caret by hand, clamped to the text bounds.
+        /// Arrows, Home, End, Shift, Ctrl and Alt do not start a new search; all other
         /// keys do.
         /// </summary>
         private void tbxSearch_KeyUp(object sender, KeyEventArgs e)
         {
-            int keyCode = (int)e.KeyCode;
-            if (keyCode == 37)
+            if (e.KeyCode == Keys.Left)
             {
                 tbxSearch.SelectionStart = Math.Max(tbxSearch.SelectionStart - 1, 0);
             }
-            if (keyCode == 39)
+            if (e.KeyCode == Keys.Right)
             {
                 tbxSearch.SelectionStart = Math.Min(tbxSearch.SelectionStart + 1, tbxSearch.Text.Length);
             }
-            if (e.KeyCode != Keys.ShiftKey && !e.Alt && keyCode != 37 && keyCode != 39 && keyCode != 35 && keyCode != 36
+            if (e.KeyCode != Keys.ShiftKey && !e.Alt && e.KeyCode != Keys.Left && e.KeyCode != Keys.Right && e.KeyCode != Keys.End && e.KeyCode != Keys.Home
              && e.KeyCode != Keys.ControlKey && e.KeyCode != Keys.Menu)
             {
                 lvModels.NeedSearch = true;
@@ -1033,7 +1031,7 @@ namespace TelveVo.EcatUi
         /// </summary>
         private void LoadState()
         {
-            string angDefault = AttributeNames.Industry;
+            string primaryDefault = AttributeNames.Industry;
             string secDefault = "--" + EcatUc.LabelNoGrouping + "--";
             EcatViewState state = new EcatViewState();
 
@@ -1055,7 +1053,7 @@ namespace TelveVo.EcatUi
                 state.ModelView = View.LargeIcon;
                 state.OpenNodes = new System.Collections.Generic.List<string>();
                 state.Filter = "";
-                state.PrimaryGrouping = angDefault;
+                state.PrimaryGrouping = primaryDefault;
                 state.SecondaryGrouping = secDefault;
                 // Node paths are stored as "$" plus the NodeId name, for example "$Components";
                 // NodePath.Parse reads this form back.
@@ -1081,13 +1079,13 @@ namespace TelveVo.EcatUi
                         TreeNode tn = ecatTree.FindNode(path);
                         if (tn != null)
                         {
-                            string rootId = tn.Text;
+                            string rootText = tn.Text;
                             // The view-tree menu items are named after the root labels (see
                             // InitializeRootNodeCheckboxes), so the node text finds the matching
                             // checkbox.
-                            if (cmViewTree.Items.ContainsKey(rootId))
+                            if (cmViewTree.Items.ContainsKey(rootText))
                             {
-                                ToolStripMenuItem checkBox = cmViewTree.Items[rootId] as ToolStripMenuItem;
+                                ToolStripMenuItem checkBox = cmViewTree.Items[rootText] as ToolStripMenuItem;
                                 if (checkBox != null)
                                 {
                                     checkBox.Checked = true;
@@ -1135,17 +1133,17 @@ namespace TelveVo.EcatUi
             {
                 // A saved grouping that no longer exists among the attributes falls back to the
                 // Industry default, so one item stays checked.
-                ToolStripMenuItem I = firstItem.DropDownItems[state.PrimaryGrouping] as ToolStripMenuItem;
-                if (I != null)
+                ToolStripMenuItem savedItem = firstItem.DropDownItems[state.PrimaryGrouping] as ToolStripMenuItem;
+                if (savedItem != null)
                 {
-                    I.Checked = true;
+                    savedItem.Checked = true;
                 }
                 else
                 {
-                    ToolStripMenuItem II = firstItem.DropDownItems[angDefault] as ToolStripMenuItem;
-                    if (II != null)
+                    ToolStripMenuItem defaultItem = firstItem.DropDownItems[primaryDefault] as ToolStripMenuItem;
+                    if (defaultItem != null)
                     {
-                        II.Checked = true;
+                        defaultItem.Checked = true;
                     }
                 }
             }
@@ -1155,17 +1153,17 @@ namespace TelveVo.EcatUi
             {
                 // The secondary grouping falls back to the "--no grouping--" entry that
                 // PopulateBrowseByDropDowns inserts at index 0.
-                ToolStripMenuItem I = secondItem.DropDownItems[state.SecondaryGrouping] as ToolStripMenuItem;
-                if (I != null)
+                ToolStripMenuItem savedItem = secondItem.DropDownItems[state.SecondaryGrouping] as ToolStripMenuItem;
+                if (savedItem != null)
                 {
-                    I.Checked = true;
+                    savedItem.Checked = true;
                 }
                 else
                 {
-                    ToolStripMenuItem II = secondItem.DropDownItems[secDefault] as ToolStripMenuItem;
-                    if (II != null)
+                    ToolStripMenuItem defaultItem = secondItem.DropDownItems[secDefault] as ToolStripMenuItem;
+                    if (defaultItem != null)
                     {
-                        II.Checked = true;
+                        defaultItem.Checked = true;
                     }
                 }
             }
@@ -1333,15 +1331,15 @@ namespace TelveVo.EcatUi
         {
             // ModelListId is 0 or less when no user list is selected; then nothing is removed.
             // Each failed removal shows its own message.
-            int tag = EcatTree.ModelListId;
-            if (tag > 0)
+            int modelListId = EcatTree.ModelListId;
+            if (modelListId > 0)
             {
                 foreach (ListViewItem selectedItem in lvModels.GetSelectedItems())
                 {
                     ModelListViewItem item = selectedItem as ModelListViewItem;
                     if (item != null)
                     {
-                        if (db.RemoveModelFromModelList(tag, item.Id))
+                        if (db.RemoveModelFromModelList(modelListId, item.Id))
                         {
                             lvModels.NeedSearch = true;
                         }
@@ -1841,21 +1839,21 @@ namespace TelveVo.EcatUi
         /// </summary>
         internal void OnCreateComponentPackage(CreateComponentPackageEventArgs args)
         {
-            bool active = false;
+            bool succeeded = false;
             if (listener != null)
             {
                 try
                 {
                     listener.CreateComponentPackage(this, ref args);
-                    active = args.Succeeded;
+                    succeeded = args.Succeeded;
                 }
                 catch (System.Runtime.InteropServices.SEHException exc)
                 {
                     helpers.LogError("EcatUserControl.OnCreateComponentPackage", exc);
-                    active = false;
+                    succeeded = false;
                 }
             }
-            if (!active)
+            if (!succeeded)
             {
                 MessageBox.Show(EcatUc.ErrorPackageCreationFailed);
             }
@@ -1906,7 +1904,7 @@ namespace TelveVo.EcatUi
         {
             if(previousGbBrowseHeight != float.MinValue && previousHeight != float.MinValue)
             {
-                gbBrowse.Height = (int)((float)previousGbBrowseHeight / (float)previousHeight * this.ClientRectangle.Height);
+                gbBrowse.Height = (int)(previousGbBrowseHeight / previousHeight * this.ClientRectangle.Height);
                 gbBrowse.Height = Math.Min(Math.Max(50,gbBrowse.Height),this.ClientRectangle.Height - 100);
             }
             previousGbBrowseHeight = gbBrowse.Height;
@@ -2078,8 +2076,8 @@ namespace TelveVo.EcatUi
             {
                 TextReader tr = new StreamReader(path);
 
-                string a = "";
-                string b = "";
+                string savedRootText = "";
+                string savedNodeText = "";
                 string line = "";
                 int i = 1;
                 while ((line = tr.ReadLine()) != null)
@@ -2087,10 +2085,10 @@ namespace TelveVo.EcatUi
                     switch (i)
                     {
                         case 1:
-                            a = line;
+                            savedRootText = line;
                             break;
                         case 2:
-                            b = line;
+                            savedNodeText = line;
                             break;
                         case 3:
 
@@ -2101,23 +2099,23 @@ namespace TelveVo.EcatUi
 
                 tr.Close();
 
-                string n = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\eCatWebs.vc";
-                if (System.IO.File.Exists(n))
+                string websFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\eCatWebs.vc";
+                if (System.IO.File.Exists(websFile))
                 {
-                    TextReader tr2 = new StreamReader(n);
+                    TextReader tr2 = new StreamReader(websFile);
 
-                    string c = "";
-                    string d = "";
+                    string siteName = "";
+                    string siteUrl = "";
                     int j = 1;
                     while ((line = tr2.ReadLine()) != null)
                     {
                         switch (j)
                         {
                             case 1:
-                                c = line;
+                                siteName = line;
                                 break;
                             case 2:
-                                d = line;
+                                siteUrl = line;
                                 break;
                         }
                         j++;
@@ -2125,15 +2123,15 @@ namespace TelveVo.EcatUi
                         // empty URL or "about:blank" are not restored.
                         if (j == 3)
                         {
-                            if (d != "" && d.ToUpper().CompareTo("ABOUT:BLANK") // the default when no website is defined
+                            if (siteUrl != "" && siteUrl.ToUpper().CompareTo("ABOUT:BLANK") // the default when no website is defined
                             != 0)
                             {
-                                ecatTree.eCatWeb.Add(c, d);
+                                ecatTree.eCatWeb.Add(siteName, siteUrl);
                                 // The web page belonging to the saved subnode is opened right
                                 // away.
-                                if (c.CompareTo(b) == 0) //navigate to selected website page
+                                if (siteName.CompareTo(savedNodeText) == 0) //navigate to selected website page
                                 {
-                                    this.webBrowser.Navigate(d);
+                                    this.webBrowser.Navigate(siteUrl);
                                 }
                             }
                             j = 1;
@@ -2143,27 +2141,27 @@ namespace TelveVo.EcatUi
                     tr2.Close();
                 }
 
-                foreach (TreeNode z in ecatTree.Nodes)
+                foreach (TreeNode rootNode in ecatTree.Nodes)
                 {
                     // With a saved subnode, only children of the matching root are searched. A
                     // root without that child is skipped, and the loop keeps looking.
-                    if (b.CompareTo("") != 0)//if last node was a subnode it will end up here
+                    if (savedNodeText.CompareTo("") != 0)//if last node was a subnode it will end up here
                     {
-                        if (z.Text.CompareTo(a) != 0)
+                        if (rootNode.Text.CompareTo(savedRootText) != 0)
                         {
                             continue;
                         }
-                        bool test = false;
-                        foreach (TreeNode y in z.Nodes)
+                        bool found = false;
+                        foreach (TreeNode childNode in rootNode.Nodes)
                         {
-                            if (y.Text.CompareTo(b) == 0)
+                            if (childNode.Text.CompareTo(savedNodeText) == 0)
                             {
-                                ecatTree.SelectedNode = y;
-                                test = true;
+                                ecatTree.SelectedNode = childNode;
+                                found = true;
                                 break;
                             }
                         }
-                        if (test == false)
+                        if (found == false)
                         {
                             continue;
                         }
@@ -2174,9 +2172,9 @@ namespace TelveVo.EcatUi
                     }
                     else//else last node was root node, and relevant root node only should be selected
                     {
-                        if (z.Text.CompareTo(a) == 0)
+                        if (rootNode.Text.CompareTo(savedRootText) == 0)
                         {
-                            ecatTree.SelectedNode = z;
+                            ecatTree.SelectedNode = rootNode;
                             break;
                         }
                     }
