@@ -135,9 +135,9 @@ namespace TelveVo.EcatUi
             try
             {
                 // Set IpcChannel security for the Everyone group.
-                SecurityIdentifier AUTHENTICATED_USERS_SID = new SecurityIdentifier("S-1-1-0");
-                NTAccount AUTHENTICATED_USERS_NTACCOUNT = (NTAccount)AUTHENTICATED_USERS_SID.Translate(typeof(NTAccount));
-                prop["authorizedGroup"] = AUTHENTICATED_USERS_NTACCOUNT.Value;
+                SecurityIdentifier everyoneSid = new SecurityIdentifier("S-1-1-0");
+                NTAccount everyoneAccount = (NTAccount)everyoneSid.Translate(typeof(NTAccount));
+                prop["authorizedGroup"] = everyoneAccount.Value;
             }
             catch (Exception er)
             {
@@ -173,7 +173,7 @@ namespace TelveVo.EcatUi
 
         private void InitClient()
         {
-			bool initialized = false;
+			bool connected = false;
             for (int k = 0; k < 5; k++)
             {
                 for (int i = 1; i <= 3; i++)
@@ -192,7 +192,7 @@ namespace TelveVo.EcatUi
                         {
                             ecatUc.helpers.LogError("WatcherRemotingClient.InitClient Watcher remoting server not found.");
                         }
-                        initialized = true;
+                        connected = true;
                     }
                     catch(ThreadAbortException)
                     {
@@ -210,10 +210,10 @@ namespace TelveVo.EcatUi
                         ecatUc.helpers.LogError("WatcherRemotingClient.InitClient", er);
                     }
 
-                    if (initialized) break;
+                    if (connected) break;
 					Thread.Sleep(50);
                 }
-                if (initialized) return;
+                if (connected) return;
             }
 		}
 

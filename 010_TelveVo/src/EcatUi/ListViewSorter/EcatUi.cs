@@ -165,20 +165,20 @@ namespace TelveVo.EcatUi.ListViewSorter {
         /// <param name="y">Second object to be compared</param>
         /// <returns>The result of the comparison. "0" if equal, -1 if 'x' is less image index than 'y', +1 if 'x' is greater then 'y', if image index is the same it compares the text</returns>
         public int Compare(object x, object y) {
-            int result_a, result_b;
+            int imageIndexX, imageIndexY;
             ListViewItem listX, listY;
 
             // Cast the objects to be compared to ListViewItem objects
             listX = (ListViewItem)x;
-            result_a = listX.ImageIndex;
+            imageIndexX = listX.ImageIndex;
             listY = (ListViewItem)y;
-            result_b = listY.ImageIndex;
+            imageIndexY = listY.ImageIndex;
 
 
             // Items with ImageIndex -1 sort ahead of every item that has an icon.
-            if (result_a < result_b)
+            if (imageIndexX < imageIndexY)
                 return (-1);
-            else if (result_a == result_b)
+            else if (imageIndexX == imageIndexY)
                 return ObjectCompare.Compare(listX.Text, listY.Text);
             else
                 return 1;
