@@ -224,7 +224,7 @@ namespace TelveVo.EcatUi
             while (reader.Read())
             {
               int id = (int)reader["id"];
-              DefaultModelList defaultListId = (DefaultModelList)(-1);
+              DefaultModelList defaultListId = DefaultModelList.NonDefault;
               bool UserOwned = true;
               string name;
               if (reader["defaultListId"] != DBNull.Value)
@@ -238,7 +238,7 @@ namespace TelveVo.EcatUi
                   // For a name like "Key_1234", split[0] is the resource key and split[1] the
                   // process id.
                   string[] split = name.Split("_".ToCharArray());
-                  name = (string)resourceManager.GetString(split[0]);
+                  name = resourceManager.GetString(split[0]);
                   if (split.Length > 1)
                   {
                     int pid = -1;
@@ -263,7 +263,7 @@ namespace TelveVo.EcatUi
               }
               else
               {
-                defaultListId = (DefaultModelList)(-1);
+                defaultListId = DefaultModelList.NonDefault;
                 name = (string)reader["name"];
               }
 

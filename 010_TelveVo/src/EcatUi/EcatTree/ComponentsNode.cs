@@ -50,8 +50,8 @@ namespace TelveVo.EcatUi.EcatTree
                         string text = ecatUc.helpers.DefaultString(dr["name"], "");
                         IdTreeNode node = new IdTreeNode(text);
                         node.Value = text;
-                        node.ImageIndex = 11;
-                        node.SelectedImageIndex = 12;
+                        node.ImageIndex = (int)EcatTree.ShellImageId.ClosedFolder;
+                        node.SelectedImageIndex = (int)EcatTree.ShellImageId.OpenFolder;
                         node.NumericSort = level1IsMaxPayload;
                         this.Nodes.Add(node);
                         // 0 and -1 both mean no second grouping level was chosen.
@@ -66,8 +66,8 @@ namespace TelveVo.EcatUi.EcatTree
                                 string text2 = this.ecatUc.helpers.DefaultString(dr2["name"], "");
                                 IdTreeNode node2 = new IdTreeNode(text2);
                                 node2.Value = text2;
-                                node2.ImageIndex = 11;
-                                node2.SelectedImageIndex = 12;
+                                node2.ImageIndex = (int)EcatTree.ShellImageId.ClosedFolder;
+                                node2.SelectedImageIndex = (int)EcatTree.ShellImageId.OpenFolder;
                                 node2.NumericSort = level2IsMaxPayload;
                                 node.Nodes.Add(node2);
                             }

@@ -752,7 +752,7 @@ namespace TelveVo.EcatUi.EcatTree
                 if (node != null)
                     return node.DefaultListId;
                 else
-                    return unchecked((DefaultModelList)(-2));
+                    return DefaultModelList.Undefined;
             }
         }
 
@@ -1006,7 +1006,7 @@ namespace TelveVo.EcatUi.EcatTree
             // AttributeNames.Industry only when that lookup returns 0.
             layoutLevel1AttributeId = db.GetAttributeId("Industry");
 
-            //CR Industry UI Changes - Gets the attribute connected with translation for Industry from Librares
+            // Falls back to the translated Industry attribute name.
             if (layoutLevel1AttributeId == 0)
             {
                 layoutLevel1AttributeId = db.GetAttributeId(AttributeNames.Industry);
@@ -1149,7 +1149,7 @@ namespace TelveVo.EcatUi.EcatTree
             if (ContextAccessedNode != null)
             {
                 ModelListSubNode listNode = ContextAccessedNode as ModelListSubNode;
-                if (listNode != null && (int)listNode.DefaultListId == -1)
+                if (listNode != null && listNode.DefaultListId == DefaultModelList.NonDefault)
                 {
                     if (MessageBox.Show(EcatUc.PromptConfirmDeleteModelList, EcatUc.HeaderConfirmDelete, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
                     {
@@ -1167,7 +1167,7 @@ namespace TelveVo.EcatUi.EcatTree
                 ModelListSubNode listNode = SelectedNode as ModelListSubNode;
                 if (listNode != null)
                 {
-                    if ((int)listNode.DefaultListId == -1 && !listNode.IsEditing)
+                    if (listNode.DefaultListId == DefaultModelList.NonDefault && !listNode.IsEditing)
                     {
                         listNode.BeginEdit();
                     }
@@ -1397,7 +1397,7 @@ namespace TelveVo.EcatUi.EcatTree
                 // Delete and rename are offered only for lists with DefaultListId -1 and no
                 // SourcePath. Create-package is offered for every list except the NewModelList
                 // action node.
-                if (listNode != null && (int)listNode.DefaultListId == -1 && listNode.SourcePath == null)
+                if (listNode != null && listNode.DefaultListId == DefaultModelList.NonDefault && listNode.SourcePath == null)
                 {
                     miDeleteModelList.Visible = true;
                     miRename.Visible = true;
@@ -1458,7 +1458,7 @@ namespace TelveVo.EcatUi.EcatTree
             ModelListSubNode listNode = dragNode as ModelListSubNode;
             // Drops into a model list are only applied to lists whose DefaultListId is -1. For any
             // other list node, control falls through to the web sites check.
-            if (listNode != null && (int)listNode.DefaultListId == -1)
+            if (listNode != null && listNode.DefaultListId == DefaultModelList.NonDefault)
             {
                 // Model id drops add every id in order. Each id is passed on to the database with
                 // no filtering here.
@@ -1472,10 +1472,10 @@ namespace TelveVo.EcatUi.EcatTree
                 }
                 else if (e.Data.GetDataPresent("UniformResourceLocator"))
                 {
-                    Stream resizedStream = e.Data.GetData("UniformResourceLocator") as Stream;
-                    if (resizedStream != null)
+                    Stream urlStream = e.Data.GetData("UniformResourceLocator") as Stream;
+                    if (urlStream != null)
                     {
-                        StreamReader reader = new StreamReader(resizedStream);
+                        StreamReader reader = new StreamReader(urlStream);
 
                         string url = null;
                         try
@@ -1512,10 +1512,10 @@ namespace TelveVo.EcatUi.EcatTree
             {
                 if (e.Data.GetDataPresent("UniformResourceLocator"))
                 {
-                    Stream resizedStream = e.Data.GetData("UniformResourceLocator") as Stream;
-                    if (resizedStream != null)
+                    Stream urlStream = e.Data.GetData("UniformResourceLocator") as Stream;
+                    if (urlStream != null)
                     {
-                        StreamReader reader = new StreamReader(resizedStream);
+                        StreamReader reader = new StreamReader(urlStream);
 
                         string url = null;
                         try
@@ -1578,7 +1578,7 @@ namespace TelveVo.EcatUi.EcatTree
 				ModelListSubNode listNode = dragNode as ModelListSubNode;
                 if (listNode != null)
                 {
-                    if ((int)listNode.DefaultListId == -1 || (int)listNode.DefaultListId == 1000)
+                    if (listNode.DefaultListId == DefaultModelList.NonDefault || listNode.DefaultListId == DefaultModelList.AddNewList)
                     {
 					    // The effect comes from DragEnter: Move|Link when the data carries model
 					    // ids or a URL, otherwise whatever DragLeave or an earlier drag left.
@@ -1824,7 +1824,7 @@ namespace TelveVo.EcatUi.EcatTree
             if (n != null)
             {
                 ModelListSubNode listNode = n as ModelListSubNode;
-                if (listNode != null && (int)listNode.DefaultListId == -1)
+                if (listNode != null && listNode.DefaultListId == DefaultModelList.NonDefault)
                 {
                     result = true;
                 }
@@ -1864,7 +1864,7 @@ namespace TelveVo.EcatUi.EcatTree
                 // That is why it is set from the current node first.
                 this.contextAccessedNode = CurrentNode;
                 ModelListSubNode listNode = this.contextAccessedNode as ModelListSubNode;
-                if (listNode != null && (int)listNode.DefaultListId == -1)
+                if (listNode != null && listNode.DefaultListId == DefaultModelList.NonDefault)
                 {
                     miDeleteModelList_Click(this, null);
                 }
@@ -1878,7 +1878,7 @@ namespace TelveVo.EcatUi.EcatTree
             {
                 this.contextAccessedNode = CurrentNode;
                 ModelListSubNode listNode = this.contextAccessedNode as ModelListSubNode;
-                if (listNode != null && (int)listNode.DefaultListId == -1)
+                if (listNode != null && listNode.DefaultListId == DefaultModelList.NonDefault)
                 {
                     miRename_Click(this, null);
                 }

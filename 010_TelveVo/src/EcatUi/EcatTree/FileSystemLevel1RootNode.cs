@@ -169,8 +169,8 @@ namespace TelveVo.EcatUi.EcatTree
                             string childUrl = helpers.PathToUrl(childDir);
                             IdTreeNode childNode = new IdTreeNode(text);
                             childNode.Value = childUrl;
-                            childNode.ImageIndex = 11;
-                            childNode.SelectedImageIndex = 12;
+                            childNode.ImageIndex = (int)EcatTree.ShellImageId.ClosedFolder;
+                            childNode.SelectedImageIndex = (int)EcatTree.ShellImageId.OpenFolder;
                             node.Nodes.Add(childNode);
                             // The child is added to the tree first so RootNode resolves before its
                             // id is taken.

@@ -213,7 +213,7 @@ namespace TelveVo.EcatUi.EcatTree
             for (int ix = nodeCount - 1; ix >= 0; ix--)
             {
                 namePath[ix] = branchNode.PathElement;
-                branchNode = (IdTreeNode)(branchNode.Parent as IdTreeNode);
+                branchNode = branchNode.Parent as IdTreeNode;
             }
             return new EcatTree.NodePath(namePath);
         }

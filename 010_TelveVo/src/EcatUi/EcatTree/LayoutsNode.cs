@@ -44,8 +44,8 @@ namespace TelveVo.EcatUi.EcatTree
                             IdTreeNode node = new IdTreeNode(attributeValue);
                             node.Value = attributeValue;
                             // Fixed image-list indices for the group icon and its selected form.
-                            node.ImageIndex = 11;
-                            node.SelectedImageIndex = 12;
+                            node.ImageIndex = (int)EcatTree.ShellImageId.ClosedFolder;
+                            node.SelectedImageIndex = (int)EcatTree.ShellImageId.OpenFolder;
                             Nodes.Add(node);
                         }
                         // An exception inside the loop skips Close, EndUpdate and Finish.

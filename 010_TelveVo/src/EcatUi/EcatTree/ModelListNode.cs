@@ -49,7 +49,7 @@ namespace TelveVo.EcatUi.EcatTree
           {
             int id = (int)reader["id"];
             // -1 marks a list that is not one of the default lists.
-            DefaultModelList defaultListId=(DefaultModelList)(-1);
+            DefaultModelList defaultListId=DefaultModelList.NonDefault;
             bool UserOwned=true;
             string name;
             if (reader["defaultListId"] != DBNull.Value)
@@ -64,7 +64,7 @@ namespace TelveVo.EcatUi.EcatTree
                 UserOwned = false;
                 name = (string)reader["name"];
                 string[] split = name.Split("_".ToCharArray());
-                name = (string)resourceManager.GetString(split[0]);
+                name = resourceManager.GetString(split[0]);
                 if (split.Length > 1)
                 {
                   int pid = -1;
@@ -92,7 +92,7 @@ namespace TelveVo.EcatUi.EcatTree
             }
             else
             {
-              defaultListId = (DefaultModelList)(-1);
+              defaultListId = DefaultModelList.NonDefault;
               name = (string)reader["name"];
             }
 
@@ -132,7 +132,7 @@ namespace TelveVo.EcatUi.EcatTree
         modelListSubNode= new ModelListSubNode(EcatUc.ActionCreatePackage);
         // One below NewModelListId, so the two action entries never share an id.
         modelListSubNode.AddId(EcatTree.NewModelListId-1);
-        modelListSubNode.DefaultListId=(DefaultModelList)EcatTree.ModelListIdMax+1;
+        modelListSubNode.DefaultListId=DefaultModelList.CreateComponentPackage;
         modelListSubNode.ImageIndex = (int)EcatTree.ShellImageId.CreatePackage;
         modelListSubNode.SelectedImageIndex = (int)EcatTree.ShellImageId.CreatePackage;
         Nodes.Add(modelListSubNode);

@@ -54,8 +54,7 @@ namespace TelveVo.EcatUi.EcatTree
             {
                 // Zero-padded to ten digits so that text sorting follows numeric order, e.g. id 42
                 // gives "0000000042".
-                string label = this.Id.ToString("0000000000");
-                return label;
+                return this.Id.ToString("0000000000");
             }
         }
     }
