@@ -214,7 +214,7 @@ namespace TelveVo.EcatUi
             }
         }
 
-        #region New Code For OwnerDrawn ListView
+        #region Owner drawing and virtual items
         private void DrawColumnHeader_New ( object sender, DrawListViewColumnHeaderEventArgs e )
         {
             e.DrawDefault = true;
@@ -417,7 +417,7 @@ namespace TelveVo.EcatUi
                 {
                     if ( imageStream != null )
                     {
-                        ((IDisposable)imageStream).Dispose();
+                        imageStream.Dispose();
                     }
                 }
             }
@@ -574,7 +574,7 @@ namespace TelveVo.EcatUi
 
                 if ( selection.Count == 1 )
                 {
-                    if ( ( GetSelectedItem () as ModelListViewItem ) is ModelListViewItem item )
+                    if ( GetSelectedItem () is ModelListViewItem item )
                     {
                         soleSelectedItem = item;
                         item.UpdateProblems ();
@@ -635,9 +635,7 @@ namespace TelveVo.EcatUi
 
         private void lvModels_KeyDown ( object sender, KeyEventArgs e )
         {
-            int keyCode = (int)e.KeyCode;
-            // 65 is the key code for A, so this handles Ctrl+A.
-            if ( e.Control && keyCode == 65 )
+            if ( e.Control && e.KeyCode == Keys.A )
             {
                 SelectAll();
             }
@@ -1316,7 +1314,7 @@ namespace TelveVo.EcatUi
 
         #endregion
 
-        #region Review Code
+        #region Setup and view
         public override void SetView ( View view )
         {
             base.SetView(view);

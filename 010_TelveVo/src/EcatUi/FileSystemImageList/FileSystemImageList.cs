@@ -103,8 +103,8 @@ namespace TelveVo.EcatUi.FileSystemImageList {
 			theLargeImageList.TransparentColor = Color.Transparent;
 			theExtensionIconIndex = new Hashtable();
 		
-			AddFolderIcon(Convert.ToUInt32 (0));
-			AddFolderIcon(Convert.ToUInt32 (Shell32.SHGFI_OPENICON));
+			AddFolderIcon(0u);
+			AddFolderIcon(Shell32.SHGFI_OPENICON);
 			AddFileIcon(null, null);
 		} // InitializeComponent
 
@@ -130,9 +130,7 @@ namespace TelveVo.EcatUi.FileSystemImageList {
 			}
 			// SHGFI_USEFILEATTRIBUTES makes the shell use the directory attribute instead of a
 			// real path, so a null path still yields a folder icon.
-			flags = Convert.ToUInt32(Convert.ToInt32(flags) 
-									| Convert.ToInt32(Shell32.SHGFI_ICON)
-									| Convert.ToInt32(Shell32.SHGFI_USEFILEATTRIBUTES));
+			flags = flags | Shell32.SHGFI_ICON | Shell32.SHGFI_USEFILEATTRIBUTES;
 			Shell32.SHFILEINFO shInfo = new Shell32.SHFILEINFO();
 			Shell32.SHGetFileInfo(null, 
 												Shell32.FILE_ATTRIBUTE_DIRECTORY, 
@@ -146,8 +144,7 @@ namespace TelveVo.EcatUi.FileSystemImageList {
 		
 			// Reuses the flags already built, so the small icon keeps the open or closed variant
 			// of the large one.
-			flags = Convert.ToUInt32(Convert.ToInt32(flags) 
-									| Convert.ToInt32(Shell32.SHGFI_SMALLICON));
+			flags = flags | Shell32.SHGFI_SMALLICON;
 			Shell32.SHGetFileInfo(null, 
 								Shell32.FILE_ATTRIBUTE_DIRECTORY, 
 								ref shInfo, 
@@ -174,9 +171,9 @@ namespace TelveVo.EcatUi.FileSystemImageList {
 										Shell32.FILE_ATTRIBUTE_NORMAL,
 										ref shInfo, 
 										Convert.ToUInt32(Marshal.SizeOf(shInfo)), 
-										Convert.ToUInt32(Convert.ToInt32(Shell32.SHGFI_ICON) 
-										| Convert.ToInt32(Shell32.SHGFI_LARGEICON) 
-										| Convert.ToInt32(Shell32.SHGFI_USEFILEATTRIBUTES)));
+										Shell32.SHGFI_ICON 
+										| Shell32.SHGFI_LARGEICON 
+										| Shell32.SHGFI_USEFILEATTRIBUTES);
 				myIcon = System.Drawing.Icon.FromHandle(shInfo.hIcon);
 				theLargeImageList.Images.Add(myIcon);
 				User32.DestroyIcon(shInfo.hIcon);
@@ -186,9 +183,9 @@ namespace TelveVo.EcatUi.FileSystemImageList {
 										Shell32.FILE_ATTRIBUTE_NORMAL,
 										ref shInfo, 
 										Convert.ToUInt32(Marshal.SizeOf(shInfo)), 
-										Convert.ToUInt32(Convert.ToInt32(Shell32.SHGFI_ICON)
-										| Convert.ToInt32(Shell32.SHGFI_SMALLICON)
-										| Convert.ToInt32(Shell32.SHGFI_USEFILEATTRIBUTES)));
+										Shell32.SHGFI_ICON
+										| Shell32.SHGFI_SMALLICON
+										| Shell32.SHGFI_USEFILEATTRIBUTES);
 				myIcon = System.Drawing.Icon.FromHandle(shInfo.hIcon);
 				theSmallImageList.Images.Add(myIcon);
 				User32.DestroyIcon(shInfo.hIcon);
