@@ -48,8 +48,8 @@ namespace Reporting
         public static string AutoPath(string uri, string extension)
         {
             string Path = uri;
-            string prefix = Path.ToLower();
-            if (prefix.Contains("file:///"))
+            string lowerPath = Path.ToLower();
+            if (lowerPath.Contains("file:///"))
             {
                 Path = uri.Substring(8);
             }
@@ -115,7 +115,7 @@ namespace Reporting
 		    PdfDocument Pdoc = new PdfDocument();
             Pdoc.Pages.Add();
 
-            Bitmap bmp = new Bitmap( (int)ct.Width, (int)ct.Height);
+            Bitmap bmp = new Bitmap( ct.Width, ct.Height);
             ct.Draw(bmp);
             PdfImage img = PdfImage.FromImage(bmp);
             Pdoc.Pages[0].Graphics.DrawImage(img, new PointF(10, 30));
@@ -258,7 +258,7 @@ namespace Reporting
         }
         public static void CopyToClipboard(ChartControl ct)
         {
-            Bitmap img = new Bitmap((int)ct.Width, (int)ct.Height);
+            Bitmap img = new Bitmap(ct.Width, ct.Height);
             ct.Draw(img);
             System.Windows.Clipboard.SetData(System.Windows.DataFormats.Bitmap, img);
         }

@@ -37,40 +37,40 @@ namespace Reporting
             // The "DisplayShadow" option is read before the series is rebuilt. The bool cast
             // throws if the value is not a boolean.
             vcCOM.IvcPropertyList2 options = Report.GetCategoryProperty("Options");
-            bool displaySearies = (bool)options.getProperty("DisplayShadow");
+            bool displayShadow = (bool)options.getProperty("DisplayShadow");
 
             ClearSeriesModels();
             ChartDisplay.CustomPoints.Clear();
             ChartDisplay.Indexed = false;
 
-            Syncfusion.Windows.Forms.Chart.ChartSeries Search = NewSeries();
+            Syncfusion.Windows.Forms.Chart.ChartSeries series = NewSeries();
 
             Syncfusion.Windows.Forms.Chart.ChartDataBindModel model = null;
             model = new Syncfusion.Windows.Forms.Chart.ChartDataBindModel(DT.DataSet, DT.TableName);
             DataColumn dataYColumn = DT.Columns[1];
             model.XName = DT.Columns[0].ColumnName;
             model.YNames = new string[] { dataYColumn.ColumnName };
-            Search.OptimizePiePointPositions = true;
-            Search.Type = Syncfusion.Windows.Forms.Chart.ChartSeriesType.Pie;
-            Search.Name = dataYColumn.ColumnName;
-            Search.Text = Search.Name;
-            Search.SeriesModel = model;
-            Search.Style.DisplayShadow = displaySearies;
-            ChartDisplay.Series.Add(Search);
+            series.OptimizePiePointPositions = true;
+            series.Type = Syncfusion.Windows.Forms.Chart.ChartSeriesType.Pie;
+            series.Name = dataYColumn.ColumnName;
+            series.Text = series.Name;
+            series.SeriesModel = model;
+            series.Style.DisplayShadow = displayShadow;
+            ChartDisplay.Series.Add(series);
 
             // Point i is matched to DT row i, so the points must follow table row order.
-            for (int point = 0; point < Search.Points.Count; point++)
+            for (int point = 0; point < series.Points.Count; point++)
             {
                 DataRow row = DT.Rows[point];
                 // The label is column 2 followed by the raw Y value with one decimal and a "%"
                 // sign. For example, "Idle" with 12.5 shows as "Idle 12.5%". A DBNull in column 2
                 // makes the string cast throw.
-                Search.Styles[point].Border.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
-                Search.Styles[point].Text = string.Format("{0} {1:F1}%", (string)row[2], Search.Points[point].YValues[0]);
+                series.Styles[point].Border.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
+                series.Styles[point].Text = string.Format("{0} {1:F1}%", (string)row[2], series.Points[point].YValues[0]);
             }
 
-            Search.Style.DisplayText = true;
-            Search.Style.Font.Size = 8;
+            series.Style.DisplayText = true;
+            series.Style.Font.Size = 8;
             ChartDisplay.Series[0].ShowTicks = true;
             ChartDisplay.Text = DT.TableName;
 

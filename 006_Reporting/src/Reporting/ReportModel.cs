@@ -86,8 +86,8 @@ namespace Reporting
         /// </summary>
         public string BuildDescription(int i, vcCOM.IvcPropertyList2 item)
         {
-            vcCOM.IvcPropertyListTemplate index = this.scheme_property.GetTemplateFromValue(item);
-            switch (index.Name)
+            vcCOM.IvcPropertyListTemplate template = this.scheme_property.GetTemplateFromValue(item);
+            switch (template.Name)
             {
                 case "ReportComponentProperty":
                     vcCOM.IvcProperty sname_obj = item.getPropertyObject("Property");
@@ -162,7 +162,7 @@ namespace Reporting
                     return gdescription;
             }
 
-            return index.Name;
+            return template.Name;
         }
 
         private void BuildList()

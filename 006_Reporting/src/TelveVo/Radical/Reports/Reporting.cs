@@ -68,8 +68,7 @@ namespace TelveVo.Radical.Reports
             double seconds = (double)t[5];
             int int_seconds = (int)seconds;
             int milliseconds = (int)((seconds - int_seconds) * 1000);
-            DateTime dt = new DateTime((int)t[0], (int)t[1], (int)t[2], (int)t[3], (int)t[4], int_seconds, milliseconds);
-            return dt;
+            return new DateTime((int)t[0], (int)t[1], (int)t[2], (int)t[3], (int)t[4], int_seconds, milliseconds);
         }
 
         public DateTime GetReportStart()
