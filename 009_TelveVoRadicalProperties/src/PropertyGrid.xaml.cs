@@ -64,10 +64,10 @@ namespace TelveVo.Radical.Properties
                         new PropertyMetadata());
         public static readonly DependencyProperty ShowPropertyListPropertiesProperty =
                 DependencyProperty.Register("ShowPropertyListProperties", typeof(bool), typeof(PropertyGrid),
-                        new PropertyMetadata((bool)true, PropertyListChanged));
+                        new PropertyMetadata(true, PropertyListChanged));
         public static readonly DependencyProperty AllowPropertyEditProperty =
                 DependencyProperty.Register("AllowPropertyEdit", typeof(bool), typeof(PropertyGrid),
-                        new PropertyMetadata((bool)true, PropertyListChanged));
+                        new PropertyMetadata(true, PropertyListChanged));
         private TopLevelPropertyListModel topLevel = null;
         private bool treeDroppedOnUnload = false;
 
@@ -265,14 +265,14 @@ namespace TelveVo.Radical.Properties
                 interactivePickPositionCommand.execute();
                 // Param_2 reports whether the pick succeeded; only then is Param_3 read as the
                 // picked component path.
-                bool obj = (bool)interactivePickPositionCommand.getProperty("Param_2");
-                if (obj)
+                bool picked = (bool)interactivePickPositionCommand.getProperty("Param_2");
+                if (picked)
                 {
                     // update Contextmenu with picked componentPath              
-                    string obj2 = (string)interactivePickPositionCommand.getProperty("Param_3");
+                    string componentPath = (string)interactivePickPositionCommand.getProperty("Param_3");
                     // Setting the value alone does not refresh the choice list, so AllowedValues
                     // is re-announced afterwards.
-                    model.SelectedValue = obj2;
+                    model.SelectedValue = componentPath;
                     model.UpdateProperty();               
                 }
             }
@@ -286,13 +286,13 @@ namespace TelveVo.Radical.Properties
             if (interactivePickPositionCommand != null)
             {
                 interactivePickPositionCommand.execute();
-                bool obj = (bool)interactivePickPositionCommand.getProperty("Param_2");
-                if (obj)
+                bool picked = (bool)interactivePickPositionCommand.getProperty("Param_2");
+                if (picked)
                 {
                     // update Contextmenu with picked componentPath              
-                    string obj2 = (string)interactivePickPositionCommand.getProperty("Param_3");
+                    string componentPath = (string)interactivePickPositionCommand.getProperty("Param_3");
                     // The picked path narrows AllowedValues rather than setting the value itself.
-                    model.FilterValue = obj2;
+                    model.FilterValue = componentPath;
                     model.UpdateProperty();
                 }
             }

@@ -25,8 +25,7 @@ namespace TelveVo.Radical.Properties
 		/// </summary>
 		private static Brush IntColorToBrush(int color)
 		{
-			var ret = new SolidColorBrush(new Color() { B = (byte)((color & 0xff0000) >> 16), G = (byte)((color & 0xff00) >> 8), R = (byte)(color & 0xff), A = (byte)255 });
-			return ret;
+			return new SolidColorBrush(new Color() { B = (byte)((color & 0xff0000) >> 16), G = (byte)((color & 0xff00) >> 8), R = (byte)(color & 0xff), A = (byte)255 });
 		}
 
 		/// <summary>
@@ -52,8 +51,7 @@ namespace TelveVo.Radical.Properties
 				c = Colors.White;
 			}
 
-			int ret = (int)(c.R | (c.G << 8) | (c.B << 16));
-			return ret;
+			return c.R | (c.G << 8) | (c.B << 16);
 		}
 
 		/// <summary>

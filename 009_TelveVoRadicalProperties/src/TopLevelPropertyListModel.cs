@@ -19,7 +19,7 @@ namespace TelveVo.Radical.Properties
 		public static PropertyTreeViewModel CreatePropertyModel(PropertyTreeViewModel parent, vcCOM.IvcProperty property, bool showPropertyLists)
 		{
 			string type = (string)property.getProperty("Type");
-			string rawType = (string)property.getProperty("DomainType");
+			string domainType = (string)property.getProperty("DomainType");
 			vcCOMgui.IvcGuiProperty guiProperty = property as vcCOMgui.IvcGuiProperty;
 			vcCOM.IvcListProperty listProperty = property as vcCOM.IvcListProperty;
 			string subType;
@@ -82,7 +82,7 @@ namespace TelveVo.Radical.Properties
 			{
 				return new EnumerationPropertyModel(parent, property);
 			}
-			else if (rawType == "Set")
+			else if (domainType == "Set")
 			{
 				return new BasicSetDomainPropertyModel(parent, property);
 			}
