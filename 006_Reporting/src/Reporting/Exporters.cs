@@ -125,7 +125,8 @@ namespace Reporting
         /// <summary>
         /// Fields are separated by semicolons, with a header row of column names. Only DateTime,
         /// int, float, double and string columns produce values, and any other type leaves the
-        /// field blank. Numbers and dates use the current culture's format.
+        /// field blank. Numbers and dates use the current culture's format. A text that holds a
+        /// semicolon, a quote or a line break is quoted, with its quotes doubled.
         /// </summary>
         public static void ExportCsv(DataTable DT, string uri)
         {
