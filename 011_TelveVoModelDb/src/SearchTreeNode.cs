@@ -217,12 +217,12 @@ namespace TelveVo.ModelDb
                         nestedSearch.Append("(");
                         for (int i = 1; i < fields[field].Count; i++)
                         {
-                            string converse = fields[field][i];
+                            string column = fields[field][i];
                             if (i > 1)
                             {
                                 nestedSearch.Append(" or ");
                             }
-                            nestedSearch.Append(converse + " like '" + value.Replace("'", "''") + "' ");
+                            nestedSearch.Append(column + " like '" + value.Replace("'", "''") + "' ");
                         }
                         nestedSearch.Append(")");
                     }
@@ -243,7 +243,7 @@ namespace TelveVo.ModelDb
                     {
                         for (int i = 1; i < fic.Count; i++)
                         {
-                            string converse = fic[i];
+                            string column = fic[i];
                             if (firstAttrib)
                             {
                                 firstAttrib = false;
@@ -253,7 +253,7 @@ namespace TelveVo.ModelDb
                                 nestedSearch.Append(" or ");
                             }
 
-                            nestedSearch.Append(converse + " like '" + searchTerm.Replace("'", "''") + "' ");
+                            nestedSearch.Append(column + " like '" + searchTerm.Replace("'", "''") + "' ");
                         }
                     }
                     nestedSearch.Append(")");

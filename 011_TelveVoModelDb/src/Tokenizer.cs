@@ -99,7 +99,7 @@ namespace TelveVo.ModelDb
                 string substr = tail.Substring(quotInd + 1);
                 int quotInd2;
 
-                // ticket 10184: We have to make sure that the second quotation char index is never -1!
+                // Make sure the second quotation char index is never -1.
                 if (substr.Length > 0)
                 {
                     // For tail "\"ab\" x", quotInd is 0 and the search in "ab\" x" from offset 1

@@ -82,11 +82,11 @@ namespace TelveVo.Win32
 				throw new Exception("Unsupported root key!");
 			}
 
-			int keyHandle;
+			int status;
 
 			IntPtr subKeyHandle;
-			keyHandle = RegOpenKeyEx(root, subKey, 0, subMask, out subKeyHandle);
-			if ( keyHandle == 0 )
+			status = RegOpenKeyEx(root, subKey, 0, subMask, out subKeyHandle);
+			if ( status == 0 )
 			{
 				uint keyType;
 				// The value is read into a 1024-character buffer.
@@ -142,15 +142,15 @@ namespace TelveVo.Win32
 				throw new Exception ("Unsupported root key!");
 			}
 
-			int keyHandle;
+			int status;
 
 			IntPtr subKeyHandle;
-			keyHandle = RegOpenKeyEx(root, subKey, 0, subMask, out subKeyHandle);
-			if ( keyHandle == 0 )
+			status = RegOpenKeyEx(root, subKey, 0, subMask, out subKeyHandle);
+			if ( status == 0 )
 			{
-				keyHandle = RegSetValueEx(subKeyHandle, ref valueName, 0, REG_SZ, ref value, value.Length+1);
+				status = RegSetValueEx(subKeyHandle, ref valueName, 0, REG_SZ, ref value, value.Length+1);
 				
-				result = keyHandle == 0;
+				result = status == 0;
 
 				RegCloseKey(subKeyHandle);
 			}
