@@ -124,9 +124,7 @@ namespace TelveVo.ModelDb
 
 		public virtual DataTable ExecuteDataTable()
 		{
-			DataTable dt = DataReaderAdapter.GetDataTableAndClose(ExecuteReader(), helpers);
-
-			return dt;
+			return DataReaderAdapter.GetDataTableAndClose(ExecuteReader(), helpers);
 		}
 
 		public static string CmdToString(DbCommandWrapper cmd)

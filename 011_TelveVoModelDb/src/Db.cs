@@ -177,7 +177,7 @@ namespace TelveVo.ModelDb
 
         public CategoryId GetCategoryId(string name)
         {
-            CategoryId id = 0;
+            CategoryId id = CategoryId.NoCategory;
             foreach (CategoryId iId in Enum.GetValues(typeof(CategoryId)))
             {
                 if (name.Equals(iId.ToString()) || name.Equals(iId.ToString() + "s"))
@@ -963,17 +963,14 @@ namespace TelveVo.ModelDb
 
         internal string GetAttributeName(int attributeId)
         {
-            string name;
             string sql = "SELECT name FROM Attribute WHERE id = @attributeId";
             DbCommandWrapper cmd = GetCommand(sql);
             cmd.AddParameterWithValue("@attributeId", attributeId);
-            name = cmd.ExecuteString();
-            return name;
+            return cmd.ExecuteString();
         }
 
         private string GetAttributeName(string attributeUiName, bool onlyUserAttributes)
         {
-            string name;
             string sql = "SELECT name FROM Attribute WHERE uiname = @attributeUiName";
             if (onlyUserAttributes)
             {
@@ -981,8 +978,7 @@ namespace TelveVo.ModelDb
             }
             DbCommandWrapper cmd = GetCommand(sql);
             cmd.AddParameterWithValue("@attributeUiName", attributeUiName);
-            name = cmd.ExecuteString();
-            return name;
+            return cmd.ExecuteString();
         }
 
         internal string GetModelListSql(int listId)
@@ -1004,19 +1000,19 @@ namespace TelveVo.ModelDb
                 string wayBackSqlDateStr = helpers.GetSqlDateString(DateTime.Today.AddDays(-7));
                 switch (defListId)
                 {
-                    case 1:
+                    case (int)DefaultModelList.RecentlyAdded:
                         query = "INNER JOIN ModelList ml_ ON ml_.defaultListid = " + defListId +
                             " and m.created > '" + wayBackSqlDateStr + "' \r\n";
                         break;
-                    case 2:
+                    case (int)DefaultModelList.RecentlyChanged:
                         query = "INNER JOIN ModelList ml_ ON ml_.defaultListid = " + defListId +
                             " and m.modified > '" + wayBackSqlDateStr + "' \r\n";
                         break;
-                    case 3:
+                    case (int)DefaultModelList.RecentlyAccessed:
                         query = "INNER JOIN ModelList ml_ ON ml_.defaultListid = " + defListId +
                             " and m.accessed > '" + wayBackSqlDateStr + "' \r\n";
                         break;
-                    case 5:
+                    case (int)DefaultModelList.ConflictingModels:
                         query = @"
 INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
     -- missing dependencies
@@ -1089,7 +1085,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             string sql = "SELECT sourcePath FROM ModelList WHERE id = @listid";
             DbCommandWrapper cmd = GetCommand(sql);
             cmd.AddParameterWithValue("@listid", listId);
-            return (string)cmd.ExecuteString();
+            return cmd.ExecuteString();
         }
 
         private DataTable ListRemotePathsToBeSynchronized()
@@ -1246,7 +1242,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
                     {
                         string name = "";
                         int DefaultPathId = Convert.ToInt32(row["DefaultPathId"].ToString());
-                        if (DefaultPathId == 6 && row["name"].ToString().CompareTo("Shared Models") != 0)
+                        if (DefaultPathId == (int)DefaultPath.SharedModels && row["name"].ToString().CompareTo("Shared Models") != 0)
                         {
                             name = row["name"].ToString().Trim();
                         }
@@ -1661,7 +1657,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
 
                 if (cachedAttributes.ContainsKey(attributeKey))
                 {
-                    AttributeInfo attributeInfo = (AttributeInfo)cachedAttributes[attributeKey];
+                    AttributeInfo attributeInfo = cachedAttributes[attributeKey];
                     attributeId = attributeInfo.Id;
                     dbName = attributeInfo.DbName;
                     // On a cache hit, the type counts as found whenever a type was given. This
@@ -2451,13 +2447,11 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
         [System.Runtime.InteropServices.ComVisible(false)]
         public bool RemoveModelFromModelList(int listId, int modelId)
         {
-            bool success;
             string sql = "DELETE FROM ModelList_Model WHERE listId = @listId and modelId = @modelId";
             DbCommandWrapper cmd = GetCommand(sql);
             cmd.AddParameterWithValue("@listId", listId);
             cmd.AddParameterWithValue("@modelId", modelId);
-            success = cmd.ExecuteNonQuery();
-            return success;
+            return cmd.ExecuteNonQuery();
         }
 
         [System.Runtime.InteropServices.ComVisible(false)]
@@ -2508,13 +2502,11 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
         [System.Runtime.InteropServices.ComVisible(false)]
         public bool RenameModelList(int listId, string name)
         {
-            bool success;
             string sql = "UPDATE ModelList SET name = @name WHERE id = @id";
             DbCommandWrapper cmd = GetCommand(sql);
             cmd.AddParameterWithValue("@name", name);
             cmd.AddParameterWithValue("@id", listId);
-            success = cmd.ExecuteNonQueryRetNumOfRowsAffacted() == 1;
-            return success;
+            return cmd.ExecuteNonQueryRetNumOfRowsAffacted() == 1;
         }
 
         #endregion // WebSitesModelLists
@@ -3090,7 +3082,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
 
                 url = cmd.ExecuteString();
 
-                // New: Try to find the path among default paths
+                // Try to find the path among default paths
                 if (url == null)
                 {
                     sql =
@@ -3147,7 +3139,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             {
                 // "vcid:" is five characters long, so Substring(5) is the bare id. If no model has
                 // that vcid, the best URL for it is resolved instead.
-                string vcid = (string)output.Substring(5);
+                string vcid = output.Substring(5);
                 modelId = GetModelIdByVcid(vcid);
                 if (modelId < 1)
                     output = ((ResolutionInterface)this).GetUrl(vcid);
@@ -3176,10 +3168,10 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
                     if (dr.Read())
                     {
                         output = (string)dr["murl"];
-                        string uname = (string)dr["purl"];
-                        if (uname.EndsWith("/"))
+                        string pathUrl = (string)dr["purl"];
+                        if (pathUrl.EndsWith("/"))
                         {
-                            uname = uname.Substring(0, uname.Length - 1);
+                            pathUrl = pathUrl.Substring(0, pathUrl.Length - 1);
                         }
                         if (dr["defaultPathName"] == DBNull.Value)
                         {
@@ -3192,9 +3184,9 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
 
                         if (!(bool)dr["remote"])
                         {
-                            if (output.Length > uname.Length + 1)
+                            if (output.Length > pathUrl.Length + 1)
                             {
-                                path = output.Substring(uname.Length + 1);
+                                path = output.Substring(pathUrl.Length + 1);
                                 // For Shared Models every directory part is stripped, so "a/b.vcm"
                                 // becomes "b.vcm".
                                 if (name == "Shared Models") // Remove the directory from path
@@ -3301,8 +3293,8 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             // GetAbsoluteUrl before the lookup, and without a "/" the URL is looked up as given.
             if (output.StartsWith("ecat:"))
             {
-                string fule = (string)output.Substring(5);
-                string[] pathParts = fule.Split("/".ToCharArray(), 2);
+                string ecatPath = output.Substring(5);
+                string[] pathParts = ecatPath.Split("/".ToCharArray(), 2);
                 if (pathParts.Length == 2)
                 {
                     output = ((ResolutionInterface)this).GetAbsoluteUrl(pathParts[0], pathParts[1]);
@@ -3486,7 +3478,6 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
         bool AttributeInterface.SetAttributeHidden(string attributeName, bool hidden)
         {
             string sql;
-            bool success;
             int intHidden = hidden ? 1 : 0;
 
             sql = "UPDATE Attribute SET hidden = @hidden WHERE uiname = @attributeName";
@@ -3494,8 +3485,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             DbCommandWrapper cmd = GetCommand(sql);
             cmd.AddParameterWithValue("@hidden", intHidden);
             cmd.AddParameterWithValue("@attributeName", attributeName);
-            success = cmd.ExecuteNonQuery();
-            return success;
+            return cmd.ExecuteNonQuery();
         }
 
 
@@ -3509,7 +3499,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
 
             CategoryId categoryId = GetCategoryId(categoryName);
 
-            DbDataReader r = (DbDataReader) GetAttributesReader(false, typeName, categoryId, onlyUnhidden, false, true, false);
+            DbDataReader r = GetAttributesReader(false, typeName, categoryId, onlyUnhidden, false, true, false);
             if (r != null)
             {
                 while (r.Read())
@@ -3530,12 +3520,12 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             int attributeId = GetAttributeId(attributeName, false, typeName, categoryId, ref dbName);
             if (attributeId >= 0)
             {
-                DbDataReader dr = (DbDataReader) GetAttributeValues(attributeId, typeName, categoryId);
+                DbDataReader dr = GetAttributeValues(attributeId, typeName, categoryId);
                 if (dr != null)
                 {
                     while (dr.Read())
                     {
-                        Object obj = (Object)dr["name"];
+                        Object obj = dr["name"];
                         // A NULL or missing value is returned as an empty string, so indexes line
                         // up with the reader rows.
                         output.Add((obj == null) ? "" : obj.ToString());
@@ -3713,8 +3703,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             cmd.AddParameterWithValue("@hidden", hidden);
             cmd.AddParameterWithValue("@name", typeName);
             cmd.AddParameterWithValue("@categoryId", (int) GetCategoryId(category));
-            bool success = cmd.ExecuteNonQuery();
-            return success;
+            return cmd.ExecuteNonQuery();
         }
 
         #endregion // AttributeInterface
@@ -3812,8 +3801,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             string sql = "SELECT url FROM PathConfiguration WHERE id = @id";
             DbCommandWrapper cmd = GetCommand(sql);
             cmd.AddParameterWithValue("@id", id);
-            string result = cmd.ExecuteString();
-            return result;
+            return cmd.ExecuteString();
         }
         #endregion // Privatemethods
 
@@ -4095,7 +4083,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
                             int modelListId = cmd.ExecuteIdentity();
                             if (modelListId > 0)
                             {
-                                DataTable models = DataReaderAdapter.GetDataTableAndClose(source.GetModelListModels((int)row["id"], (DefaultModelList)(-1), null), helpers);
+                                DataTable models = DataReaderAdapter.GetDataTableAndClose(source.GetModelListModels((int)row["id"], DefaultModelList.NonDefault, null), helpers);
                                 if (models != null)
                                 {
                                     foreach (DataRow modelRow in models.Rows)
@@ -4107,8 +4095,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
                                         cmd = GetCommand(sql);
                                         cmd.AddParameterWithValue("@listId", modelListId);
                                         cmd.AddParameterWithValue("@modelUrl", modelRow["url"]);
-                                        bool tempBool = cmd.ExecuteNonQuery();
-                                        if (!tempBool)
+                                        if (!cmd.ExecuteNonQuery())
                                             throw new Exception("Cloning failed.");
                                     }
                                 }
@@ -4197,9 +4184,7 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
         DataTable FileUpdateInterface.GetWatchedPaths()
         {
             // Identical to sharedPaths in component browser
-            DataTable paths = ListPaths(false, false, false);
-
-            return paths;
+            return ListPaths(false, false, false);
         }
 
         [System.Runtime.InteropServices.ComVisible(false)]

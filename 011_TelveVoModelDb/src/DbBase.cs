@@ -126,9 +126,7 @@ namespace TelveVo.ModelDb
 		protected internal DbCommandWrapper GetCommand(string sql, DbTransaction transaction)
 		{
 			OpenConnection();
-			DbCommandWrapper cmd = dbObjectFactory.GetCommandWrapper(sql, cn, transaction, helpers);
-
-			return cmd;
+			return dbObjectFactory.GetCommandWrapper(sql, cn, transaction, helpers);
 		}
 
 		/// <summary>

@@ -37,8 +37,7 @@ namespace TelveVo.ModelDb
 
 		public DbCommandWrapper GetCommandWrapper(string sql, System.Data.Common.DbConnection cn, System.Data.Common.DbTransaction transaction, Helpers helpers)
 		{
-			DbCommandWrapper cmd = new SqlCeDbCommandWrapper(sql, cn, transaction, helpers);
-			return cmd;
+			return new SqlCeDbCommandWrapper(sql, cn, transaction, helpers);
 		}
 
 		public DbConnection GetConnection(string connectionString)
@@ -73,8 +72,7 @@ namespace TelveVo.ModelDb
 
 		public DbCommandWrapper GetCommandWrapper(string sql, System.Data.Common.DbConnection cn, System.Data.Common.DbTransaction transaction, Helpers helpers)
 		{
-			DbCommandWrapper cmd = new SqlDbCommandWrapper(sql, cn, transaction, helpers);
-			return cmd;
+			return new SqlDbCommandWrapper(sql, cn, transaction, helpers);
 		}
 
 		public DbConnection GetConnection(string connectionString)

@@ -74,7 +74,7 @@ ORDER BY m1.revision DESC";
 
             // The query returns the newest revision above this model's revision, among rows that
             // share its vcid. Any positive revision found counts as a newer revision.
-            int result = (int)cmd.ExecuteInt();
+            int result = cmd.ExecuteInt();
             return result > 0;
         }
 
@@ -102,7 +102,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             if (userid > 0)
                 cmd.AddParameterWithValue("@userid", userid);
 
-            int result = (int)cmd.ExecuteInt();
+            int result = cmd.ExecuteInt();
             // The model matches itself in this count. So a count of 1 means no duplicate, and 2 or
             // more means another local row has the same vcid and revision.
             return result > 1;
@@ -124,7 +124,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             cmd.AddParameterWithValue("@modelId", modelId);
             cmd.AddParameterWithValue("@versionMajor", db.ProductVersion.MajorVersion);
             cmd.AddParameterWithValue("@versionMinor", db.ProductVersion.MinorVersion);
-            int result = (int)cmd.ExecuteInt();
+            int result = cmd.ExecuteInt();
             return result > 0;
         }
 
@@ -317,7 +317,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             // whether the file is on disk. Row and no file means removed. Row and file means
             // updated. File and no row means added. Neither means Nothing. A failed operation
             // leaves the value 0.
-            FileProcessing touched = 0;
+            FileProcessing touched = FileProcessing.Failed;
             int modelId = GetModelIdByUrl(helpers.PathToUrl(path), rootPathId);
             bool fileExists = File.Exists(path);
 
@@ -328,7 +328,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
                     // Model has been removed
                     if (RemoveFileFromDb(rootPathId, path))
                         touched = FileProcessing.Removed;
-                    helpers.LogError("Remove " + path + " : " + touched, touched != 0);
+                    helpers.LogError("Remove " + path + " : " + touched, touched != FileProcessing.Failed);
 
                 }
                 else
@@ -336,7 +336,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
                     // Model has been updated
                     if (UpdateModel(modelId, path))
                         touched = FileProcessing.Updated;
-                    helpers.LogError("Update " + path + " : " + touched, touched != 0);
+                    helpers.LogError("Update " + path + " : " + touched, touched != FileProcessing.Failed);
                 }
             }
             else if (fileExists)
@@ -344,7 +344,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
                 // Model doesn't exist in the db, but the file exists, add it
                 if (AddFileToDb(rootPathId, path))
                     touched = FileProcessing.Added;
-                helpers.LogError("Add " + path + " : " + touched, touched != 0);
+                helpers.LogError("Add " + path + " : " + touched, touched != FileProcessing.Failed);
             }
             else
             {
@@ -385,8 +385,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             string sql = "SELECT image FROM model WHERE id=@modelId";
             DbCommandWrapper cmd = db.GetCommand(sql);
             cmd.AddParameterWithValue("@modelId", modelId);
-            byte[] result = (byte[])cmd.ExecuteScalar();
-            return result;
+            return (byte[])cmd.ExecuteScalar();
         }
 
         /// <summary>
@@ -453,15 +452,14 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
                 GetVersionSql("m"),
                 userid > 0 ? "AND (pc.userid = @userid OR pc.userid IS NULL)" : "",
                 rootPathId > 0 ? "AND (pc.id = @rootPathId)" : "");
-            DbCommandWrapper newModelCommand = db.GetCommand(sql);
-            newModelCommand.AddParameterWithValue("@url", url);
+            DbCommandWrapper cmd = db.GetCommand(sql);
+            cmd.AddParameterWithValue("@url", url);
             if (userid > 0)
-                newModelCommand.AddParameterWithValue("@userid", userid);
+                cmd.AddParameterWithValue("@userid", userid);
             if (rootPathId > 0)
-                newModelCommand.AddParameterWithValue("@rootPathId", rootPathId);
+                cmd.AddParameterWithValue("@rootPathId", rootPathId);
 
-            int result = (int)newModelCommand.ExecuteInt();
-            return result;
+            return cmd.ExecuteInt();
         }
 
         /// <summary>
@@ -474,14 +472,13 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             string sql = string.Format("SELECT m.id FROM Model m INNER JOIN PathConfiguration pc ON m.pathid = pc.id {1} WHERE m.vcid = @vcid and m.pathId = @pathId and {0} ORDER BY m.revision DESC, m.local DESC",
                 GetVersionSql("m"),
                 userid > 0 ? "AND (pc.userid = @userid OR pc.userid IS NULL)" : "");
-            DbCommandWrapper newModelCommand = db.GetCommand(sql);
-            newModelCommand.AddParameterWithValue("@vcid", vcid);
-            newModelCommand.AddParameterWithValue("@pathId", pathId);
+            DbCommandWrapper cmd = db.GetCommand(sql);
+            cmd.AddParameterWithValue("@vcid", vcid);
+            cmd.AddParameterWithValue("@pathId", pathId);
             if (userid > 0)
-                newModelCommand.AddParameterWithValue("@userid", userid);
+                cmd.AddParameterWithValue("@userid", userid);
 
-            int result = (int)newModelCommand.ExecuteInt();
-            return result;
+            return cmd.ExecuteInt();
         }
 
         /// <summary>
@@ -495,13 +492,12 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             string sql = string.Format("SELECT m.id FROM Model m INNER JOIN PathConfiguration pc ON m.pathid = pc.id {1} WHERE m.vcid = @vcid and {0} ORDER BY m.revision DESC, m.local DESC",
                 GetVersionSql("m"),
                 userid > 0 ? "AND (pc.userid = @userid OR pc.userid IS NULL)" : "");
-            DbCommandWrapper newModelCommand = db.GetCommand(sql);
-            newModelCommand.AddParameterWithValue("@vcid", vcid);
+            DbCommandWrapper cmd = db.GetCommand(sql);
+            cmd.AddParameterWithValue("@vcid", vcid);
             if (userid > 0)
-                newModelCommand.AddParameterWithValue("@userid", userid);
+                cmd.AddParameterWithValue("@userid", userid);
 
-            int result = (int)newModelCommand.ExecuteInt();
-            return result;
+            return cmd.ExecuteInt();
         }
 
         /// <summary>
@@ -530,9 +526,8 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
                 sql += string.Format(" WHERE pathid IN ({0})", idsList.ToString());
             }
 
-            DbCommandWrapper newModelCommand = db.GetCommand(sql);
-            DataTable result = newModelCommand.ExecuteDataTable();
-            return result;
+            DbCommandWrapper cmd = db.GetCommand(sql);
+            return cmd.ExecuteDataTable();
         }
 
         /// <summary>
@@ -634,8 +629,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             DbCommandWrapper cmd = db.GetCommand(sql);
 
             cmd.AddParameterWithValue("@id", id);
-            string result = cmd.ExecuteString();
-            return result;
+            return cmd.ExecuteString();
         }
 
         /// <summary>
@@ -649,8 +643,7 @@ WHERE m2.id = @modelId AND m2.revision = m1.revision and m1.local=1 and m2.local
             DbCommandWrapper cmd = db.GetCommand(sql);
 
             cmd.AddParameterWithValue("@id", modelId);
-            string result = cmd.ExecuteString();
-            return result;
+            return cmd.ExecuteString();
         }
 
         /// <summary>
@@ -910,7 +903,7 @@ ORDER BY m.revision DESC
                     string firstName = names[0];
                     for (int i = 1; i < names.Count; ++i)
                     {
-                        string names_i = (string)names[i];
+                        string names_i = names[i];
                         if (first)
                             first = false;
                         else
@@ -932,18 +925,18 @@ ORDER BY m.revision DESC
         /// </summary>
         static void SetField(Dictionary<string, List<string>> dict, string uiname, string dbname)
         {
-            List<string> version;
+            List<string> names;
 
             string key = uiname.ToLower(CultureInfo.InvariantCulture);
             if (dict.ContainsKey(key) == false)
             {
-                version = new List<string>();
-                version.Add(uiname);
-                dict.Add(key, version);
+                names = new List<string>();
+                names.Add(uiname);
+                dict.Add(key, names);
             }
             else
-                version = dict[key];
-            version.Add(dbname);
+                names = dict[key];
+            names.Add(dbname);
         }
 
         /// <summary>
@@ -960,9 +953,7 @@ ORDER BY m.revision DESC
             int modelId = GetModelIdByUrl(url, rootPathId);
 
             // Remove the model
-            bool modified = RemoveModel(modelId);
-
-            return modified;
+            return RemoveModel(modelId);
         }
 
         bool RemoveModelFromModelLists(int modelId)
@@ -1026,8 +1017,8 @@ ORDER BY m.revision DESC
                         {
                             try
                             {
-                                int dummy = int.Parse(value);
-                                value = dummy.ToString();
+                                int parsed = int.Parse(value);
+                                value = parsed.ToString();
                             }
                             catch (Exception)
                             {

@@ -19,8 +19,7 @@ namespace TelveVo.ModelDb.ModelInfoContainers
 
 		protected override Dictionary<string, string> GetAttributes()
 		{
-			Dictionary<string, string> attribs = base.GetAttributes();
-			return attribs;
+			return base.GetAttributes();
 		}
 	}
 }
