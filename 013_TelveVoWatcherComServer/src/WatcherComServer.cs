@@ -52,8 +52,7 @@ namespace TelveVo.WatcherComServer
 		private static int VersionToId(ProductVersion version)
 		{
 			// Each major and minor pair maps to one key, so version 3.2 gives 3 * 100 + 2 = 302.
-			int id = version.MajorVersion * 100 + version.MinorVersion;
-			return id;
+			return version.MajorVersion * 100 + version.MinorVersion;
 		}
 
 		#endregion
@@ -145,7 +144,7 @@ namespace TelveVo.WatcherComServer
 							{
 								// The database object is handed to the watcher library through its
 								// file update interface.
-								watcher = new WatcherLibrary.WatcherLibrary((FileUpdateInterface)db);
+								watcher = new WatcherLibrary.WatcherLibrary(db);
 								// Start synching
 								watcher.StartSync();
 							}

@@ -33,7 +33,7 @@ namespace TelveVo.WatcherLibrary
             set {
                 extensions = value;
 
-                List<string> mysides = new List<string>();
+                List<string> patterns = new List<string>();
                 // Reset before parsing so assigning a new list replaces the old patterns instead
                 // of adding to them.
                 includeAllFiles = false;
@@ -44,7 +44,7 @@ namespace TelveVo.WatcherLibrary
                 {
                     string myext = ext.Trim();
 
-                    mysides.Add(myext);
+                    patterns.Add(myext);
 
                     if (myext.Equals("*.*"))
                     {
@@ -57,7 +57,7 @@ namespace TelveVo.WatcherLibrary
                 }
 
                 // SearchPatterns keeps the trimmed patterns with their stars, as given.
-                searchPatterns = mysides.ToArray();
+                searchPatterns = patterns.ToArray();
             }
 
         }

@@ -548,8 +548,7 @@ namespace TelveVo.WatcherLibrary {
 
     public bool ScanFileSystem(bool logTouchesAsErrors, bool fromInitializer) {
       bool dummy = false;
-      bool result = ScanFileSystem(logTouchesAsErrors, fromInitializer, ref dummy);
-      return result;
+      return ScanFileSystem(logTouchesAsErrors, fromInitializer, ref dummy);
     }
     public void ScanFileSystemForThreadStart() {
       bool dummy = false;
@@ -982,7 +981,7 @@ namespace TelveVo.WatcherLibrary {
           if (watcherDbListener != null) {
             db.RemoveListener(watcherDbListener);
           }
-          ((IDisposable)db).Dispose();
+          db.Dispose();
           db = null;
         }
       } catch (Exception c) {
