@@ -71,9 +71,6 @@ namespace TelveVo.EcatUi {
         public ModelListViewItem(EcatUserControl ecatUc, DataRow dr, DataColumnCollection columns) {
             id = -1;
             this.dr = dr;
-            // Name starts as "-1" while id is still -1; it is set again once the real id is
-            // assigned later.
-            Name = id.ToString();
             this.ecatUc = ecatUc;
 
             bool first = true;

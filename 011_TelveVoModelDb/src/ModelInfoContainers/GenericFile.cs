@@ -76,7 +76,6 @@ namespace TelveVo.ModelDb.ModelInfoContainers
             attributes["accessed"] = helpers.GetSqlDateTimeString(File.GetLastAccessTime(fileName));
 
             // Set the URL -> used to update model database
-            url = helpers.PathToUrl(fileName);
             attributes["url"] = url;
 
             // Add revision
