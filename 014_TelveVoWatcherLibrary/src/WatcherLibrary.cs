@@ -38,6 +38,9 @@ namespace TelveVo.WatcherLibrary {
     private object sharedMutexLock = new object();
     private ManualResetEvent abortHandle = new ManualResetEvent(false);
     private object synchronizeRemoteDbLock = new object();
+    // Counts the schedule changes pulsed on synchronizeRemoteDbLock, so the synchronizer can tell
+    // that one came after it read the next synchronization time.
+    private int synchronizationsScheduled;
     private object startStopLock = new object();
     private object workingStateLock = new object();
     private object scanFileSystemLock = new object();
@@ -163,6 +166,7 @@ namespace TelveVo.WatcherLibrary {
       lock (synchronizeRemoteDbLock) {
         // The pulse wakes the synchronizer so it reads the newly scheduled time instead of
         // sleeping until the old one.
+        synchronizationsScheduled++;
         Monitor.PulseAll(synchronizeRemoteDbLock);
       }
       return value;
@@ -228,6 +232,7 @@ namespace TelveVo.WatcherLibrary {
           try {
             ReportThreadId("Info: WatcherLibrary.SynchronizeRemoteDbs");
             while (!synchronizerThreadAbortRequest) {
+              int scheduled = synchronizationsScheduled;
               DateTime nextSync = db.GetNextSynchronizationTime();
               int remainingMilliSeconds;
               if (nextSync == DateTime.MaxValue) {
@@ -241,7 +246,9 @@ namespace TelveVo.WatcherLibrary {
               }
               if (remainingMilliSeconds > 0) {
                 lock (synchronizeRemoteDbLock) {
-                  if (!synchronizerThreadAbortRequest) {
+                  // A schedule change since the time was read was pulsed before this wait, so
+                  // the time is read again instead.
+                  if (!synchronizerThreadAbortRequest && scheduled == synchronizationsScheduled) {
                     if (remainingMilliSeconds == int.MaxValue) {
                       Monitor.Wait(synchronizeRemoteDbLock);
                     } else {
@@ -334,8 +341,8 @@ namespace TelveVo.WatcherLibrary {
     public void StartSync() {
       SoftStart();
       // This waits at most 20 × 100 ms = 2 s for remoting to report initialization, then returns
-      // regardless.
-      for (int i = 0; !(remotingInterface.SuccessfullyInitialized) && i < 20; i++) {
+      // regardless. After a failed start there is no remoting to wait for; IsRunning tells.
+      for (int i = 0; remotingInterface != null && !(remotingInterface.SuccessfullyInitialized) && i < 20; i++) {
         Thread.Sleep(100);
       }
     }
@@ -346,7 +353,14 @@ namespace TelveVo.WatcherLibrary {
       try {
         if (AcquireMutex()) {
           try {
-            lock (startStopLock) {
+            // SoftStop holds startStopLock while it waits for this thread, so the wait for the lock
+            // gives up once SoftStop has asked to abort.
+            while (!Monitor.TryEnter(startStopLock, monitorLockWaitSleep)) {
+              if (workerThreadAbortRequest) {
+                return;
+              }
+            }
+            try {
               processFilesThread = new Thread(ProcessFiles);
               processFilesThread.IsBackground = true;
               processFilesThread.Start();
@@ -354,6 +368,8 @@ namespace TelveVo.WatcherLibrary {
               synchronizeRemoteDbsThread = new Thread(SynchronizeRemoteDbs);
               synchronizeRemoteDbsThread.IsBackground = true;
               synchronizeRemoteDbsThread.Start();
+            } finally {
+              Monitor.Exit(startStopLock);
             }
             helpers.LogError("Info: Start: SynchronizeRemoteDbs start called.", true);
             // start thread can return from start here, but thread is run in background
@@ -682,6 +698,7 @@ namespace TelveVo.WatcherLibrary {
                 helpers.LogError("UpdatePathsMarkedForUpdate failed.");
               } else {
                 lock (synchronizeRemoteDbLock) {
+                  synchronizationsScheduled++;
                   Monitor.PulseAll(synchronizeRemoteDbLock);
                 }
               }
@@ -714,8 +731,11 @@ namespace TelveVo.WatcherLibrary {
                     IndicateWorkInProgress(WatcherWorkingState.ProcessingFiles, false);
                     // The wait ends on PulseAll from the watcher handlers, NotifyFilesChanged,
                     // ScanFileSystem or SoftStop. The Download flag is cleared before waiting so
-                    // clients see an idle state.
-                    Monitor.Wait(filesTouched);
+                    // clients see an idle state. The abort flag is read again under the lock, since
+                    // a SoftStop that pulsed before this thread took the lock wakes nobody.
+                    if (!workerThreadAbortRequest) {
+                      Monitor.Wait(filesTouched);
+                    }
                   } else {
                     flagUpdate = false;
                   }
@@ -740,8 +760,10 @@ namespace TelveVo.WatcherLibrary {
                       FileTouch ft = kv.Value;
                       // Only touches older than the quarantine are taken. A touch at tick 10000 is
                       // processed once now exceeds 10500, and later events for the same path push
-                      // it back. Scan touches use tick 0, so they pass on the first round.
-                      if (ft.Tick < now - fileUnaccessedGuarantineTime) { // remove duplicate events and give file time to settle, if not recently changed
+                      // it back. Scan touches use tick 0, so they pass on the first round. The ticks
+                      // are compared by their difference, which stays right when the tick count
+                      // turns negative after 24.9 days of uptime.
+                      if (ft.Tick == 0 || now - ft.Tick > fileUnaccessedGuarantineTime) { // remove duplicate events and give file time to settle, if not recently changed
                         helpers.LogError("Info: toProcess.Add " + ft.Path, true);
                         toProcess.Add(ft);
                       } else {
@@ -960,7 +982,11 @@ namespace TelveVo.WatcherLibrary {
     private void watcher_Error(object sender, ErrorEventArgs e) {
       helpers.LogError("watcher_Error", e.GetException());
       // In case f additional errors there might be files that have changed without we notice:
-      ScanFileSystem(false, false, ref workerThreadAbortRequest);
+      try {
+        ScanFileSystem(false, false, ref workerThreadAbortRequest);
+      } catch (Exception c) {
+        helpers.LogError("watcher_Error", c);
+      }
     }
 
     #endregion

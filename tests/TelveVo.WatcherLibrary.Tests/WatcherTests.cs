@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
@@ -271,6 +272,47 @@ namespace TelveVo.WatcherLibrary.Tests
 
 			Assert.True(Remote(2).Start());
 			Assert.True(Wait(() => Found("stopalpha")));
+		}
+
+		/// <summary>
+		/// SoftStop comes while the worker coordinator holds the mutex and waits for the start/stop
+		/// lock, here held by the stopping thread.
+		/// </summary>
+		[Fact]
+		public void AStopRightAfterTheMutexIsTakenEnds()
+		{
+			WatcherLibrary watcher = new WatcherLibrary(new Db(version));
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			object startStopLock = typeof(WatcherLibrary).GetField("startStopLock", flags).GetValue(watcher);
+			Thread stopper = new Thread(() =>
+			{
+				lock (startStopLock)
+				{
+					watcher.SoftStart();
+					Wait(() => (bool)typeof(WatcherLibrary).GetField("mutexAcquired", flags).GetValue(watcher));
+					watcher.SoftStop();
+				}
+			}) { IsBackground = true };
+			stopper.Start();
+			Assert.True(stopper.Join(20000));
+			watcher.Stop();
+		}
+
+		[Fact]
+		public void AStartOnADatabaseThatFailsLeavesTheWatcherStopped()
+		{
+			ProductVersion broken = new ProductVersion(95, Interlocked.Increment(ref lastMinor), 0, "2095", "TelveVo", "English", "unassigned");
+			using (RegistryKey k = Registry.LocalMachine.CreateSubKey(@"Software\TelveVo\" + broken.InternalVersion))
+			{
+				k.SetValue("VcIndexerDir", Directory.CreateDirectory(Path.Combine(temp, "notemplate")).FullName);
+			}
+			Db failed = new Db(broken);
+			Assert.False(failed.IsInitialized);
+			WatcherLibrary watcher = new WatcherLibrary(failed);
+			watcher.StartSync();
+			Assert.False(watcher.IsRunning());
+			watcher.Stop();
+			Directory.Delete(Path.Combine(Path.GetDirectoryName(dataDir), broken.InternalVersion), true);
 		}
 
 		[Fact]
