@@ -108,6 +108,10 @@ namespace Reporting.Tests
             item.AddColumn("Relative", 6);
             item.AddDataRow(new object[] { 5.0 });
             Assert.Equal(Start.AddSeconds(5), table.Rows[0][0]);
+            // A relative time may come as an int too.
+            item.AddDataRow(new object[] { 7 });
+            item.UpdateDataColumn(0, new object[] { 1, 2 });
+            Assert.Equal(new object[] { Start.AddSeconds(1), Start.AddSeconds(2) }, table.Rows.Cast<DataRow>().Select(r => r[0]));
         }
 
         [Fact]

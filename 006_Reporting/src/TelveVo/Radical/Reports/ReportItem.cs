@@ -351,9 +351,8 @@ namespace TelveVo.Radical.Reports
                     {
                         case 6: //relative time
                             // Relative time is seconds after the report start. Start 10:00:00 plus
-                            // 90.0 gives 10:01:30. The value must be a boxed double, because a
-                            // boxed int fails the unbox and is only logged.
-                            row[i] = GetReporting().GetReportStart().AddSeconds((double)Data[i]);
+                            // 90.0 gives 10:01:30. Any number is taken, an int as well as a double.
+                            row[i] = GetReporting().GetReportStart().AddSeconds(Convert.ToDouble(Data[i]));
                             break;
                         case 7: //RGB
                             // An RGB value must be an object[] whose first two items are ints.
@@ -389,7 +388,7 @@ namespace TelveVo.Radical.Reports
                     for (int i = 0; i < Data.Length; i++)
                     {
                         DataRow row = Table.Rows[i];
-                        row[index] = GetReporting().GetReportStart().AddSeconds((double)Data[i]);
+                        row[index] = GetReporting().GetReportStart().AddSeconds(Convert.ToDouble(Data[i]));
                     }
                 }
                 else
