@@ -160,9 +160,10 @@ namespace TelveVo.Radical.Properties
                     break;
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Move:
                     // The offset is read before reindexing, so it is the moved item's position
-                    // before the move.
+                    // before the move; after reindexing it is its new position.
                     oldLocalIndex = children[e.NewStartingIndex].LocalRowIndex;
                     ReindexChildren(Math.Min(e.NewStartingIndex, e.OldStartingIndex));
+                    newLocalIndex = children[e.NewStartingIndex].LocalRowIndex;
                     oldItemCount = e.OldItems.Cast<PropertyTreeViewModel>().Sum(c => c.VisibleCount);
                     newItemCount = oldItemCount;
                     action = System.Collections.Specialized.NotifyCollectionChangedAction.Move;
@@ -459,8 +460,12 @@ namespace TelveVo.Radical.Properties
             int childIndex = children.IndexOf(child);
             ReindexChildren(childIndex);
             // The child's offsets are converted into this node's offsets as the change travels up
-            // to the root.
-            NotifyRowsChanged(action, oldItemCount, newItemCount, child.IndexToParent(oldLocalIndex), child.IndexToParent(newLocalIndex));
+            // to the root. A collapsed node shows no rows of its children, so the change stops
+            // there; expanding it reports them.
+            if (IsExpanded)
+            {
+                NotifyRowsChanged(action, oldItemCount, newItemCount, child.IndexToParent(oldLocalIndex), child.IndexToParent(newLocalIndex));
+            }
         }
     }
 }

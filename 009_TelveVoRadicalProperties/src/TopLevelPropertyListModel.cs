@@ -219,9 +219,10 @@ namespace TelveVo.Radical.Properties
 					if (oldParentIndex < newParentIndex)
 					{
 						// When moving forward, the item at the old index shifts down each time, so
-						// the same source index is used again.
+						// the same source index is used again; each row goes to the last index of
+						// the block's new place.
 						for (int index = 0; index < oldItemCount; index++)
-							rows.Move(oldParentIndex, newParentIndex);
+							rows.Move(oldParentIndex, newParentIndex + oldItemCount - 1);
 					}
 					else
 					{

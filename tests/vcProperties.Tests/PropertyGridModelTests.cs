@@ -213,6 +213,33 @@ namespace TelveVo.Radical.Properties.Tests
             Assert.Null(list.getPropertyObject("B"));
             Assert.Equal(new[] { "A", "X", "Y", "Z", "W", "C", "AddPropertyModel" }, RowNames(top));
             Assert.Equal(Enumerable.Range(0, 7), top.Rows.Select(r => r.RowIndex));
+
+            // A moved property takes its open rows along, forward and back.
+            top.Children.Move(0, 1);
+            Assert.Equal(new[] { "C", "A", "X", "Y", "Z", "W", "AddPropertyModel" }, RowNames(top));
+            top.Children.Move(1, 0);
+            Assert.Equal(new[] { "A", "X", "Y", "Z", "W", "C", "AddPropertyModel" }, RowNames(top));
+        }
+
+        [Fact]
+        public void ExpandingARowInsideAClosedListOpensTheListOnce()
+        {
+            var list = new PropertyList();
+            var sub = (PropertyList)list.createPropertyOfType("PropertyList", "Sub", null).Value;
+            sub.createPropertyOfType("Vector", "P", new double[4]);
+            var top = Show(list);
+            top.Children[0].IsExpanded = true;
+            top.Children[0].Children[0].IsExpanded = true;
+            top.Children[0].Children[0].IsExpanded = false;
+            top.Children[0].IsExpanded = false;
+
+            // A closed list passes no rows of its children on; when it did, the row lookup ran forever.
+            var expand = new System.Threading.Thread(() => top.Children[0].Children[0].IsExpanded = true) { IsBackground = true };
+            expand.Start();
+            Assert.True(expand.Join(5000));
+
+            Assert.Equal(new[] { "Sub", "P", "X", "Y", "Z", "W" }, RowNames(top));
+            Assert.Equal(Enumerable.Range(0, 6), top.Rows.Select(r => r.RowIndex));
         }
 
         [Fact]
