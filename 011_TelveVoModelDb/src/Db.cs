@@ -3782,11 +3782,20 @@ INNER JOIN DefaultPath dp ON dp.id = 1 and m.local=1 and m.id in (
             bool success;
             lock (this.pathConfigurationInterfaceLock)
             {
-                // A separate Db on the given connection string is used only to validate it, and is
-                // disposed right away.
-                Db vcdb = new Db(connectionString, productVersion);
-                success = vcdb.ValidConnectionString;
-                vcdb.Dispose();
+                if (connectionString == ConnectionString)
+                {
+                    // The database in use is checked on this instance: a second Db on it would
+                    // initialize it again and, on Dispose, delete this process's currently open list.
+                    success = ValidConnectionString;
+                }
+                else
+                {
+                    // A separate Db on the given connection string is used only to validate it, and is
+                    // disposed right away.
+                    Db vcdb = new Db(connectionString, productVersion);
+                    success = vcdb.ValidConnectionString;
+                    vcdb.Dispose();
+                }
             }
 
             return success;

@@ -236,6 +236,9 @@ namespace TelveVo.ModelDb.Tests
 			Assert.True(db.AddComponentToCurrentlyOpenLayout("vcid-listed"));
 			DataRow open = db.ExportTable("ModelList").Select("defaultListId = 4").Single();
 			Assert.Equal(new[] { modelId.ToString() }, Column(db.GetModelListModels((int)open["id"], DefaultModelList.CurrentlyOpen, null), "id"));
+			// Testing the connection string in use leaves the open list as it is.
+			Assert.True(Paths.TestConnectionString(db.ConnectionString));
+			Assert.Equal(new[] { modelId.ToString() }, Column(db.GetModelListModels((int)open["id"], DefaultModelList.CurrentlyOpen, null), "id"));
 			Assert.True(db.ReplaceCurrentlyOpenComponents(new[] { "vcid-listed" }));
 			Assert.True(db.RemoveComponentFromCurrentlyOpenLayout("vcid-listed"));
 			Assert.Empty(Column(db.GetModelListModels((int)open["id"], DefaultModelList.CurrentlyOpen, null), "id"));
